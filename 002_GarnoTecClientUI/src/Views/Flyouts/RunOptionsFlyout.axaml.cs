@@ -1,0 +1,13 @@
+using Avalonia.Controls;
+
+namespace GarnoTec.Client.UI.Views.Flyouts
+{
+    public partial class RunOptionsFlyout : UserControl
+    {
+        public RunOptionsFlyout()
+        {
+            // Loads the markup, whose compiled bindings expect a RunOptionsViewModel DataContext.
+            InitializeComponent();
+        }
+    }
+}

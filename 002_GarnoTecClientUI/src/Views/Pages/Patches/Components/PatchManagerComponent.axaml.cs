@@ -1,0 +1,13 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+
+namespace GarnoTec.Client.UI.Views.Pages.Patches.Components;
+
+public class PatchManagerComponent : UserControl
+{
+    public PatchManagerComponent()
+    {
+        // Loads the XAML that lists every patch through PatchItemTemplate.
+        AvaloniaXamlLoader.Load(this);
+    }
+}

@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace GarnoTec.Client.UI.Views.Pages.Patches.PatchItem;
+
+public partial class PatchItemTemplate : UserControl
+{
+    public PatchItemTemplate()
+    {
+        // Loads the markup; its switch needs both CanChangePatches and IsAvailable true.
+        this.InitializeComponent();
+    }
+}

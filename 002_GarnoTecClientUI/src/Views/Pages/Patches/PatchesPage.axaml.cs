@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace GarnoTec.Client.UI.Views.Pages.Patches;
+
+public partial class PatchesPage : UserControl
+{
+    public PatchesPage()
+    {
+        // Loads the markup, which shows the view model's PatchManager as page content.
+        this.InitializeComponent();
+    }
+}

@@ -1,0 +1,18 @@
+using Avalonia.Controls;
+using Avalonia.Data.Converters;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+using Avalonia.Styling;
+using GarnoTec.Client.UI.Views.Windows.Main.Components.Tasks;
+
+namespace GarnoTec.Client.UI.Views.Windows.Main.Components;
+
+public partial class ProgressTasksComponent : UserControl
+{
+    /// <summary>
+    /// Compiled bindings expect a ProgressTasksViewModel DataContext; other types leave them
+    /// unresolved.
+    /// </summary>
+    public ProgressTasksComponent()
+        => InitializeComponent();
+}

@@ -1,0 +1,83 @@
+using Communication;
+using GarnoTec.Api.Server;
+using GarnoTec.Client.ClientHookCommon.Models;
+using Serilog;
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+
+namespace GarnoTec.ClientCore.Services;
+
+public class StatisticsService
+{
+    private readonly AuthorizationService _authorizationService;
+    private readonly ServerHttpClient _serverHttpClient;
+
+    public StatisticsService(AuthorizationService authorizationService, ServerHttpClient serverHttpClient)
+    {
+        _authorizationService = authorizationService;
+        _serverHttpClient = serverHttpClient;
+    }
+
+    /// <summary>
+    /// Sends the result of a finished match with its replay. Any failure is logged and swallowed,
+    /// so the caller never sees an exception from statistics.
+    /// </summary>
+    public async Task TryHandleTestStatsLua(TestStatsLuaData testStatsLuaData, string workingDiretory)
+    {
+        try
+        {
+            string replayPath = Path.Combine(workingDiretory, "Playback", "temp.rec");
+
+            if (testStatsLuaData.WinnerTeam == -1) // ignore unfinished games
+            {
+                return;
+            }
+
+            // A player counts as a winner when their team equals WinnerTeam, so several players
+            // can be marked as won.
+            PostStatsRequest respData = new()
+            {
+                Players = testStatsLuaData.Players.Select(p => new PostStatsRequestPlayer
+                {
+                    Name = p.Nick,
+                    Won = p.Team == testStatsLuaData.WinnerTeam
+                }).ToArray(),
+                Replay = await TryReadReplayFile(replayPath),
+                Token = _authorizationService.Token
+            };
+
+            await _serverHttpClient.SubmitStats(respData);
+            Log.Information("Send replay to server:" + JsonSerializer.Serialize(respData.Players));
+        }
+        catch (Exception e) // don't crash just for statistics reasons
+        {
+            Log.Error(e, "Error while trying to send stats");
+        }
+    }
+
+    /// <summary>
+    /// Makes up to retryCount + 1 reads, 2 seconds apart: 12 tries and about 22 seconds with the
+    /// default. Only IOException, including a missing file, is retried. The last failure propagates
+    /// to the caller's catch.
+    /// </summary>
+    private async Task<byte[]> TryReadReplayFile(string replayPath, int retryCount = 11)
+    {
+        var i = 0;
+        while (true)
+        {
+            try
+            {
+                return await File.ReadAllBytesAsync(replayPath);
+            }
+            catch (IOException) when (i < retryCount)
+            {
+            }
+
+            await Task.Delay(2 * 1000);
+            i++;
+        }
+    }
+}
