@@ -1,0 +1,6 @@
+namespace Communication.LocalHook
+{
+    public interface ILocalHookBasePacket
+    {
+    }
+}
