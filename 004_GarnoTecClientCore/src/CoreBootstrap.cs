@@ -16,7 +16,6 @@ using GarnoTec.ClientCore.Util;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using Communication.Settings;
-using GarnoTec.HookContent.Services;
 
 namespace GarnoTec.ClientCore;
 
@@ -109,6 +108,8 @@ public static class CoreBootstrap
                 new SystemManagementHwidProvider(),
                 new WmicConsoleHwidProvider()
             )));
+        // The VLAN keep-alive names this machine by the same hardware id.
+        services.AddSingleton<Func<Communication.HWID>>(sp => () => sp.GetRequiredService<IHwidProvider>().GenerateHwid().ToHWID());
         services.AddSingleton<AuthorizationService>();
         services.AddSingleton<StatisticsService>();
         services.AddSingleton<SoulstormLobbyInfoUpdater>();

@@ -290,10 +290,10 @@ public class GameSearcher : IProgressTask
             return false;
 
         // All four entries must exist. The executable alone does not qualify.
-        return File.Exists(path + "\\Soulstorm.exe")
-               && Directory.Exists(path + "\\DXP2")
-               && Directory.Exists(path + "\\W40K")
-               && Directory.Exists(path + "\\Engine");
+        return File.Exists(Path.Combine(path, "Soulstorm.exe"))
+               && Directory.Exists(Path.Combine(path, "DXP2"))
+               && Directory.Exists(Path.Combine(path, "W40K"))
+               && Directory.Exists(Path.Combine(path, "Engine"));
     }
 
     public static bool CanContainSS(string directory)

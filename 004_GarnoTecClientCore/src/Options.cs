@@ -13,13 +13,10 @@ using Communication;
 using GarnoTec.ClientCore.Enums;
 using GarnoTec.ClientCore.Models;
 using GarnoTec.ClientCore.Util;
-using GarnoTec.ClientCore.Util.GarnoTec;
 using GarnoTec.ClientCore.Games.DawnOfWarSoulstorm;
 using GarnoTec.ClientCore.Games.DawnOfWarSoulstorm.ConsoleReader;
 using Microsoft.Win32;
 using System.Runtime.CompilerServices;
-using Communication.Extensions;
-using Communication.OldSerializer;
 using Serilog;
 
 namespace GarnoTec.ClientCore;
@@ -64,7 +61,7 @@ public static class Options
     /// saved value overrides it.
     /// </summary>
     private static bool s_lowPerformance = (Environment.ProcessorCount < 4 || !Environment.Is64BitOperatingSystem);
-    private static string s_vlanServerIPEP = ConfigurationProvider.ServerAddresses.VlanServerAddress;
+    private static string s_vlanServerIPEP = Server.VlanServerAddress;
     private static SniffingType s_sniffing = SniffingType.RawSockets;
     private static bool s_showMmrInGame = true;
 
@@ -94,7 +91,7 @@ public static class Options
         { "defssloc", (val) =>
         {
             string loc = val.Trim();
-            if(SoulstormLocationsSearcher.IsSoulstormLocation(loc))
+            if(GameSearcher.IsGameLocation(loc))
             {
                 TryAddSoulstormLocation(loc, true);
                 CurrentDir = SoulstormLocations[loc];
@@ -140,7 +137,7 @@ public static class Options
             s_versionConfigExists = true;
             // An unparsable version is passed on as null; any version other than the current one
             // triggers migration.
-            if(!Version.TryParse(val, out Version? oldVersion) || oldVersion != Configuration.Version.StructuredVersion)
+            if(!System.Version.TryParse(val, out System.Version? oldVersion) || oldVersion != global::Version.StructuredVersion)
             {
                 TryMigrate(oldVersion);
             }
@@ -189,7 +186,7 @@ public static class Options
             location = location.Trim();
             // The folder check runs first, and TryAdd returns false for a duplicate, so neither an
             // invalid folder nor a duplicate causes a save.
-            bool tryAddResult = SoulstormLocationsSearcher.IsSoulstormLocation(location)
+            bool tryAddResult = GameSearcher.IsGameLocation(location)
                 && SoulstormLocations.TryAdd(location, new(location));
             if(tryAddResult && !dontSave)
             {
@@ -435,7 +432,7 @@ public static class Options
             sb.AppendLine($"sniffing={s_sniffing}");
             sb.AppendLine($"showmmringame={s_showMmrInGame}");
             sb.AppendLine($"displayrandomraceingame={s_displayRandomRaceInGame}");
-            sb.AppendLine($"version={Configuration.Version.StructuredVersion}");
+            sb.AppendLine($"version={(global::Version.StructuredVersion)}");
 
             // Every known location is written as its own ssloc line. The defssloc line repeats the
             // current one, and the defssloc handler adds it again if it is missing.
@@ -524,13 +521,13 @@ public static class Options
     #endregion
 
     #region Other
-    private static void TryMigrate(Version? oldVersion)
+    private static void TryMigrate(System.Version? oldVersion)
     {
         try
         {
             // Versions at or below 2.8.0 have ShowMmrInGame switched on, and the file is always
             // saved again so it carries the current version.
-            if(oldVersion <= new Version(2, 8, 0))
+            if(oldVersion <= new System.Version(2, 8, 0))
             {
                 s_showMmrInGame = true;
             }
@@ -538,7 +535,7 @@ public static class Options
         }
         catch(Exception e)
         {
-            Log.Error(e, $"Error while migrating from {oldVersion} to {Configuration.Version.StructuredVersion}");
+            Log.Error(e, $"Error while migrating from {oldVersion} to {(global::Version.StructuredVersion)}");
         }
     }
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Communication.ModContent;
+using static Communication.ModContent;
 
 namespace GarnoTec.ClientCore.Models;
 

@@ -15,6 +15,7 @@ public class ModFileModel
     public string ModFolder { get; set; }
     public bool Playable { get; set; }
     public DateTime LastWrite { get; set; }
+    public string Version { get; set; } = "";
 
     /// <summary>
     /// Exact, case-sensitive match on the vanilla folder name.

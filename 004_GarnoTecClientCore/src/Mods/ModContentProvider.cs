@@ -45,10 +45,10 @@ public sealed class ModContentProvider
             if (oldHash != newHash)
             {
                 var oldHashString = oldHash.ToHEXString();
-                // Cache layout is <cacheDir>\<hex 0-1>\<hex 2-3>\<hex>.gz. It must match the path
+                // Cache layout is <cacheDir>/<hex 0-1>/<hex 2-3>/<hex>.gz. It must match the path
                 // built in Get, or stale files are left behind.
-                var oldFileDir = $"{_cacheDir}\\{oldHashString.Substring(0, 2)}" + $"\\{oldHashString.Substring(2, 2)}";
-                var oldFilePath = oldFileDir+"\\" + oldHashString + ".gz";
+                var oldFileDir = Path.Combine(_cacheDir, oldHashString.Substring(0, 2), oldHashString.Substring(2, 2));
+                var oldFilePath = Path.Combine(oldFileDir, oldHashString + ".gz");
                 if (File.Exists(oldFilePath))
                 {
                     File.Delete(oldFilePath);
@@ -64,8 +64,8 @@ public sealed class ModContentProvider
     public async Task<ModContent> Get(Id32 hash)
     {
         var hashStr = hash.ToHEXString();
-        var outDir = $"{_cacheDir}\\{hashStr.Substring(0, 2)}\\{hashStr.Substring(2, 2)}";
-        var archiveFilePath = outDir+"\\" + hashStr + ".gz";
+        var outDir = Path.Combine(_cacheDir, hashStr.Substring(0, 2), hashStr.Substring(2, 2));
+        var archiveFilePath = Path.Combine(outDir, hashStr + ".gz");
     
         // The directory must exist before the server archive is written into it.
         Directory.CreateDirectory(outDir);

@@ -197,7 +197,7 @@ public class ModificationFilesDownloader : IProgressReporter
                     {
                         ProgressListener?.Report(
                             null, null,
-                            $"{BytesFormatter.Format((_downloadedBytes * 8 * 1000)
+                            $"{CoreExtensions.BytesLengthToString((_downloadedBytes * 8 * 1000)
                                 / (TimerProvider.Timer.ElapsedMilliseconds - _downloadStartedTimeStamp))}it/s");
                         
                         // Counter and timestamp restart so each report covers only the interval

@@ -35,8 +35,8 @@ public class ModificationFilesUnpacker : IProgressReporter
 
             ProgressListener?.Report(
                 operation: string.Format(_resourceService.GetString("PTask.UnpackingTemplate"), file.Key),
-                step: 1,
-                max: context.FilesToDownload);
+                progressIncrease: 1,
+                maxProgress: context.FilesToDownload);
             var hexHash = Id32.FromBytes(file.Value.FullFileHash).Hex;
             string archivePath = Path.Combine(cacheDir, hexHash[..2], hexHash.Substring(2, 2), hexHash + ".gz");
             string outputFilePath = Path.Combine(installDir, file.Key);

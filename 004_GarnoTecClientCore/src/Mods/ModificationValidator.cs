@@ -50,13 +50,13 @@ public class ModificationValidator : IProgressReporter
     public async Task ValidateFile(KeyValuePair<string, ModContent.FileDescription?> file, string installDir, bool checkHash, bool deleteInvalid, ChannelWriter<InvalidFileModel> writer)
     {
         string currentPath = Path.Combine(installDir, file.Key);
-        ProgressListener?.Report(null, string.Format(_resourceService.GetString("PTask.ValidatingTemplate"), file.Key), null, incrementDeltaValue: 1);
+        ProgressListener?.Report(null, string.Format(_resourceService.GetString("PTask.ValidatingTemplate"), file.Key), null, progressIncrease: 1);
 
         // check if file exists
         if (!File.Exists(currentPath))
         {
             // A missing file has nothing to delete, so it returns straight away.
-            await writer.WriteAsync(new(file, true));
+            await writer.WriteAsync(new(file, true, false));
             return;
         }
         else if (checkHash && file.Value is not null)
@@ -72,7 +72,7 @@ public class ModificationValidator : IProgressReporter
                 var expectedHash = Id32.FromBytes(file.Value.FullFileHash);
                 if (fileHash == expectedHash)
                 {
-                    ProgressListener?.Report(null, null, null, incrementDeltaValue: stream.Length);
+                    ProgressListener?.Report(null, null, null, progressIncrease: stream.Length);
                     valid = 1;
                 }
                 else

@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Text;
+using GarnoTec.Client.ClientHookCommon.PortableExecutable;
 using GarnoTec.ClientCore.Interfaces;
 using GarnoTec.ClientCore.Models;
 using GarnoTec.ClientCore.Patches;

@@ -173,7 +173,7 @@ public class SoulstormLobbyInfoUpdater : BasicLobby<OnlineState>, IDisposable {
             foreach (var map in maps) {
                 var mapSize = map.Mod.PackedSize + map.Mod.UnpackedSize;
                 if (!DriveInfoHelper.DriveHasEnoughSpace('C', mapSize)) {
-                    var needF = BytesFormatter.Format(mapSize);
+                    var needF = CoreExtensions.BytesLengthToString(mapSize);
                     Log.Warning(
                         $"Not enough space to update {map.Mod.ModName}. Needed at least {needF}");
                     return;

@@ -61,20 +61,20 @@ public class SoulstormNicknameProvider {
 
 
     private string ScanFolderForNickname(string path) {
-        if (!Directory.Exists(path + "\\Profiles\\")) return null;
+        if (!Directory.Exists(Path.Combine(path, "Profiles"))) return null;
 
         string res = null;
         long maxDate = 0;
-        foreach (string sub in Directory.GetDirectories(path + "\\Profiles\\")) {
+        foreach (string sub in Directory.GetDirectories(Path.Combine(path, "Profiles"))) {
             try {
-                if (!File.Exists(sub + "\\testStats.Lua") || !File.Exists(sub + "\\name.dat"))
+                if (!File.Exists(Path.Combine(sub, "testStats.Lua")) || !File.Exists(Path.Combine(sub, "name.dat")))
                     continue;
-                DateTime d1 = File.GetLastWriteTime(sub + "\\testStats.Lua");
-                DateTime d2 = File.GetLastWriteTime(sub + "\\name.dat");
+                DateTime d1 = File.GetLastWriteTime(Path.Combine(sub, "testStats.Lua"));
+                DateTime d2 = File.GetLastWriteTime(Path.Combine(sub, "name.dat"));
                 var maxWriteTime = d1.Ticks > d2.Ticks ? d1 : d2;
                 if (maxWriteTime.Ticks > maxDate) {
                     maxDate = maxWriteTime.Ticks;
-                    res = File.ReadAllText(sub + "\\name.dat");
+                    res = File.ReadAllText(Path.Combine(sub, "name.dat"));
                 }
             } catch (Exception ex) {
                 Serilog.Log.Error(ex, "Error while getting nickname from soulstorm");

@@ -1,0 +1,6 @@
+namespace GarnoTec.Api.VLANServer;
+
+public interface ITimeStampProvider
+{
+    TimeSpan TimeStamp { get; }
+}

@@ -1,0 +1,8 @@
+using Communication;
+
+namespace GarnoTec.Api.VLANServer;
+
+public class UdpConnectionServiceWorkerSettings
+{
+    public TimeSpan KeepAliveDelay { get; set; } = TimeSpan.FromMilliseconds(Constants.KeepAliveToVlanServerSendDelay);
+}

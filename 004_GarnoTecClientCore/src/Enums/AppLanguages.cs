@@ -1,0 +1,8 @@
+namespace GarnoTec.ClientCore.Enums;
+
+public enum AppLanguages
+{
+    English,
+    Russian,
+    Spanish,
+}

@@ -1,0 +1,7 @@
+namespace GarnoTec.ClientCore.Enums;
+
+public enum AppThemes
+{
+    SimpleLight,
+    SimpleDark,
+}

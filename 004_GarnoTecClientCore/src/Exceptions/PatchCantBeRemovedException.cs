@@ -1,0 +1,5 @@
+namespace GarnoTec.ClientCore.Exceptions;
+
+public class PatchCantBeRemovedException : Exception
+{
+}

@@ -1,0 +1,9 @@
+namespace GarnoTec.ClientCore.Games.DawnOfWarSoulstorm.ConsoleReader;
+
+public enum ConsoleReaderEvent
+{
+    GameStartLoading,
+    GameStarted,
+    PlayerJoined,
+    PlayerLeft,
+}

@@ -1,0 +1,7 @@
+namespace GarnoTec.ClientCore.Games;
+
+public interface ILobbyInfoUpdater<T>
+{
+    T LatestLobbyInfo { get; }
+    Task<T> GetNewLobbyInfoAsync();
+}

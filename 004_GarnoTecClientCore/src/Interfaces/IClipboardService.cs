@@ -1,0 +1,6 @@
+namespace GarnoTec.ClientCore.Interfaces;
+
+public interface IClipboardService
+{
+    Task CopyTextAsync(string text);
+}

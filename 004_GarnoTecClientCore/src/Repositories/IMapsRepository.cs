@@ -1,0 +1,8 @@
+using Communication;
+
+namespace GarnoTec.ClientCore.Repositories;
+
+public interface IMapsRepository
+{
+    Task<List<MapDescription>> GetMaps(params string[] tags);
+}

@@ -1,0 +1,77 @@
+using System.IO.Compression;
+using Communication;
+using GarnoTec.ClientCore;
+using GarnoTec.ClientCore.Mods;
+using GarnoTec.ClientCore.Repositories;
+using GarnoTec.ClientCore.Util;
+using Xunit;
+
+namespace ClientCore.Tests;
+
+/// <summary>
+/// The rules the jobs rest on.
+/// </summary>
+[Collection("core")]
+public class RuleTests(CoreFixture core)
+{
+    [Fact]
+    public async Task InstallerRepairsBadFilesAndChecksArchivesAgainstTheirHash()
+    {
+        var cache = Path.Combine(core.Root, "rule-cache");
+        var dir = Path.Combine(core.Root, "rule-maps");
+        var map = (await Di.Get<IMapsRepository>().GetMaps("default-map"))[0];
+        var content = await Di.Get<ModContentProvider>().GetByModDescriptionAsync(map.Mod);
+        var (key, file) = content.Files.First();
+        var hex = Id32.FromBytes(file.FullFileHash).Hex;
+        var archive = Path.Combine(cache, hex[..2], hex[2..4], hex + ".gz");
+        var installed = Path.Combine(dir, key);
+        async Task<bool> Valid() => (await Di.Get<ModificationVerifier>().Verify(dir, content, true)).IsValid;
+
+        await Di.Get<ModificationInstaller>().InstallAsync(content, cache, dir);
+        Assert.True(await Valid());
+
+        // A changed file fails its hash and is unpacked again from the cache.
+        await File.WriteAllTextAsync(installed, "changed");
+        Assert.False(await Valid());
+        await Di.Get<ModificationInstaller>().InstallAsync(content, cache, dir);
+        Assert.True(await Valid());
+
+        // An empty archive is dropped, so the next install downloads it again.
+        File.Delete(installed);
+        await File.WriteAllBytesAsync(archive, []);
+        await Di.Get<ModificationInstaller>().InstallAsync(content, cache, dir);
+        Assert.False(File.Exists(archive));
+        await Di.Get<ModificationInstaller>().InstallAsync(content, cache, dir);
+        Assert.True(await Valid());
+
+        // An archive that unpacks to other data is refused.
+        File.Delete(installed);
+        await using (var gz = new GZipStream(File.Create(archive), CompressionLevel.Fastest))
+            gz.Write("other data"u8);
+        await Assert.ThrowsAsync<InvalidDataException>(() => Di.Get<ModificationInstaller>().InstallAsync(content, cache, dir));
+    }
+
+    [Fact]
+    public void OptionsAreSavedWholeAndLoadedSkippingBrokenLines()
+    {
+        Options.LowPerformance = !Options.LowPerformance;
+        Assert.Contains($"lowperformance={Options.LowPerformance}", File.ReadAllText(Config.OptionsPath));
+
+        var hash = Id32.FromBytes(Enumerable.Range(0, 32).Select(i => (byte)i).ToArray());
+        File.AppendAllText(Config.OptionsPath, $"no separator here\nExpandGameOnLoad=False\nmodcontent=77|{hash}\n");
+        Options.Load();
+
+        Assert.False(Options.ExpandGameOnLoad);
+        Assert.Equal(hash, Options.ModContents[77]);
+        Assert.Equal(core.GameDir, Options.CurrentDir.Location);
+        Options.ExpandGameOnLoad = true;
+    }
+
+    [Fact]
+    public void VirtualIpIsSevenThenTheAccountIdAndBack()
+    {
+        Assert.Equal(new byte[] { 7, 0, 1, 48 }, BitConverter.GetBytes(VirtualIpConverter.FromAccountId(300)));
+        foreach (var accountId in new[] { 1, 300, 253 * 254 })
+            Assert.Equal(accountId, VirtualIpConverter.ToAccountId(VirtualIpConverter.FromAccountId(accountId)));
+    }
+}
