@@ -116,8 +116,7 @@ static internal class Program {
     public static AppBuilder BuildAvaloniaApp() {
         // Only warnings and above from the listed Avalonia areas reach Serilog.
         return AppBuilder.Configure<App>()
-            .UseWin32()
-            .UseSkia()
+            .UsePlatformDetect()
             .LogToSerilog(Avalonia.Logging.LogEventLevel.Warning, new[] { "Win32Platform", "Property", "Control" });
     }
 }

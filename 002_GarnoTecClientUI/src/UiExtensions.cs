@@ -1,4 +1,4 @@
-using GarnoTec.Client.UI.ViewModels.Components;
+using GarnoTec.Client.UI.Views.Windows.Main.Components;
 using GarnoTec.ClientCore.Models;
 
 namespace GarnoTec.Client.UI;

@@ -6,6 +6,7 @@ using GarnoTec.Client.UI.Views;
 using GarnoTec.Client.UI.Views.Flyouts;
 using GarnoTec.Client.UI.Views.Pages;
 using GarnoTec.Client.UI.Views.Pages.About;
+using GarnoTec.Client.UI.ViewModels.Pages.About;
 using GarnoTec.Client.UI.Views.Pages.Main;
 using GarnoTec.Client.UI.Views.Pages.Main.Components;
 using GarnoTec.Client.UI.Views.Pages.Maps;

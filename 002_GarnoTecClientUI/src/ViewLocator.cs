@@ -3,7 +3,7 @@ namespace GarnoTec.Client.UI;
 using System;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
-using ViewModels;
+using Views;
 
 public class ViewLocator : IDataTemplate
 {

@@ -162,11 +162,17 @@ app.MapPost("api/chat/SendMessage", async (HttpRequest r) =>
             message.Author, message.Text, ByToken(message.AuthorizationToken)?.Id));
     return Results.Ok();
 });
+// The client asks again at once, so an empty answer waits (up to 20 s) for a new message.
 app.MapPost("api/chat/GetLatestMessages", async (HttpRequest r) =>
 {
     var since = await Read<long>(r);
-    lock (chat)
-        return Pack(chat.Where(m => m.Time > since).ToArray());
+    for (var waited = 0; ; waited += 250)
+    {
+        lock (chat)
+            if (chat.Any(m => m.Time > since) || waited >= 20000)
+                return Pack(chat.Where(m => m.Time > since).ToArray());
+        await Task.Delay(250, r.HttpContext.RequestAborted);
+    }
 });
 
 app.MapGet("api/Maps/list", (string? identifier, string[]? tagsAll) => Pack(maps

@@ -16,6 +16,7 @@ public class ModFileModel
     public bool Playable { get; set; }
     public DateTime LastWrite { get; set; }
     public string Version { get; set; } = "";
+    public string RequiredMods { get; set; } = "";
 
     /// <summary>
     /// Exact, case-sensitive match on the vanilla folder name.

@@ -23,6 +23,7 @@ public class ModFinder
                 bool playable = false;
                 string uiname = null;
                 string filename = Path.GetFileNameWithoutExtension(f).ToLower();
+                var requiredMods = new List<string>();
                 foreach (var l in File.ReadAllLines(f))
                 {
                     if (l.ToLower().StartsWith("playable"))
@@ -38,6 +39,8 @@ public class ModFinder
                             Log.Error(ex, "Error while parsing playable property of module file");
                         }
                     }
+                    if (l.ToLower().StartsWith("requiredmod"))
+                        requiredMods.Add(l.Substring(l.IndexOf("=") + 1).Trim());
                     if (l.ToLower().StartsWith("uiname"))
                     {
                         try
@@ -66,7 +69,7 @@ public class ModFinder
 
                 // The file name is lowercased, and it is used as the display name when no uiname
                 // line is found.
-                res.Add(new ModFileModel(filename, uiname ?? filename, "", playable, DateTime.Now));
+                res.Add(new ModFileModel(filename, uiname ?? filename, "", playable, DateTime.Now) { RequiredMods = string.Join(", ", requiredMods) });
             }
         }
         catch (Exception ex)

@@ -5,7 +5,6 @@ using GarnoTec.Client.UI.Models;
 using GarnoTec.Client.UI.Models.Messages;
 using GarnoTec.Client.UI.Models.Messages.ServerStateMessages;
 using GarnoTec.Client.UI.Services.Locale;
-using GarnoTec.Client.UI.Services.Routes;
 using GarnoTec.ClientCore.Games.DawnOfWarSoulstorm;
 
 namespace GarnoTec.Client.UI.Services.Tasks;
@@ -107,10 +106,10 @@ public sealed class ReceiveGameInfoTask : IBackgroundTask
 		// A null or zero TeamsCount fails the guards and falls through to the raw mode name.
 		return openGame.GameMode switch
 		{
-			GameMode.SetTeams => "Set team",
-			GameMode.ClassicDawnOfWar => openGame.TotalSlots - openGame.TotalObservers == 2 ? "1x1" : "FFA",
-			GameMode.Team when openGame.TeamsCount > 0 => GetTeams() + " AT",
-			GameMode.TeamArms when openGame.TeamsCount > 0 => GetTeams() + " RT",
+			GameMode.PlayerSetTeams => "Set team",
+			GameMode.Ffa => openGame.TotalSlots - openGame.TotalObservers == 2 ? "1x1" : "FFA",
+			GameMode.Auto when openGame.TeamsCount > 0 => GetTeams() + " AT",
+			GameMode.Random when openGame.TeamsCount > 0 => GetTeams() + " RT",
 			_ => openGame.GameMode!.ToString()!
 		};
 	}

@@ -3,6 +3,7 @@ using Avalonia.Media;
 using GarnoTec.Client.UI.Services.Locale;
 using GarnoTec.ClientCore.Interfaces;
 using GarnoTec.ClientCore.Util;
+using GarnoTec.Client.UI.Views.Pages;
 
 namespace GarnoTec.Client.UI.ViewModels.Pages.About
 {

@@ -1,10 +1,9 @@
-namespace GarnoTec.Client.UI.Views.Components.Maps;
+namespace GarnoTec.Client.UI.Views.Pages.Maps.Components;
 
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using GarnoTec.Client.UI.ViewModels.Items;
 
 public partial class MapViewComponent : UserControl
 {

@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using GarnoTec.Client.UI.Models.Messages;
 using GarnoTec.Client.UI.Services.Locale;
 using GarnoTec.Client.UI.Views.Pages.Main.Components;
-using GarnoTec.ClientCore.Services.Locale;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GarnoTec.Client.UI.Views.Pages.Main;

@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Collections;
+using Avalonia.Threading;
 using Communication;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
@@ -9,7 +10,6 @@ using GarnoTec.Client.UI.Services.Tasks.TaskConditions;
 using GarnoTec.Client.UI.Utils;
 using GarnoTec.ClientCore;
 using GarnoTec.ClientCore.Games.DawnOfWarSoulstorm;
-using GarnoTec.ClientCore.Utils;
 using GarnoTec.Client.UI.Views.Pages.Main.Components.ChatMessages;
 using System;
 using System.Collections.Generic;
@@ -77,7 +77,12 @@ public partial class ChatComponentViewModel : PageComponentViewModelBase<MainPag
 
     public void Receive(ChatMessagesMessage message)
     {
-        var incomingMessages = message.NewChatMessages;
+        // Called on the background runner's thread; the bound list may only change on the UI thread.
+        Dispatcher.UIThread.Post(() => ApplyIncoming(message.NewChatMessages));
+    }
+
+    private void ApplyIncoming(IReadOnlyList<ServerChatMessage> incomingMessages)
+    {
         // Only the newest MaxMessageCount of a batch are converted, so 200 incoming skip the first
         // 50, and a batch at or under the cap skips none.
         var messagesToSkip = Math.Max(0, incomingMessages.Count - MaxMessageCount);
@@ -133,16 +138,16 @@ public partial class ChatComponentViewModel : PageComponentViewModelBase<MainPag
             var message = messages[i];
             yield return message.ChatMessageType switch
             {
-                ChatMessageType.ServerDiscordMessageRegular =>
+                ChatMessageType.DiscordRegular =>
                     new DiscordRegularChatMessageViewModel(message),
 
-                ChatMessageType.ServerDiscordMessageActive =>
+                ChatMessageType.DiscordActive =>
                     new DiscordActiveChatMessageViewModel(message),
 
-                ChatMessageType.ServerDiscordMessageStaff =>
+                ChatMessageType.DiscordStaff =>
                     new DiscordStaffChatMessageViewModel(message),
 
-                ChatMessageType.ServerDiscordMessageAnnouncement =>
+                ChatMessageType.DiscordAnnouncement =>
                     new DiscordAnnouncementChatMessageViewModel(message),
 
                 _ =>

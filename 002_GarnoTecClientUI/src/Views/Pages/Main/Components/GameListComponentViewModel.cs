@@ -16,7 +16,6 @@ using GarnoTec.Client.UI.Services.Tasks.TaskConditions;
 using GarnoTec.ClientCore;
 using GarnoTec.ClientCore.Models;
 using GarnoTec.ClientCore.Util;
-using GarnoTec.ClientCore.Util.Comparers;
 using GarnoTec.ClientCore.Util.Searcher;
 
 namespace GarnoTec.Client.UI.Views.Pages.Main.Components
@@ -40,6 +39,8 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
         [ObservableProperty]
         private LocalizedText _openedGamesCountText;
 
+        [ObservableProperty] private int _gamesCount;
+
         [ObservableProperty] private bool _filterByOpened;
         [ObservableProperty] private bool _filterByMod;
         [ObservableProperty] private bool _filterByVersion;
@@ -55,9 +56,6 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
             WeakReferenceMessenger.Default.Register<PathChangedMessage>(this);
             WeakReferenceMessenger.Default.Register<GamesMessage>(this);
             WeakReferenceMessenger.Default.Register<SearchTextChangedMessage>(this);
-
-            LoadFilterOptions();
-            _availableMods = RescanAvailableMods();
 
             #region GamesSource
 
@@ -107,6 +105,10 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
 
             #endregion
 
+            // Restored after GamesSource exists: the filter setters start a processing run.
+            _availableMods = RescanAvailableMods();
+            LoadFilterOptions();
+
             receiveGameInfoTaskRunner.RunForever(0, 3000);
         }
 
@@ -148,7 +150,8 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
 
 
                         // The grid's items may only be replaced on the UI thread.
-                        Dispatcher.UIThread.Invoke(() => { GamesSource.Items = _currentGames; });
+                        var count = openedGames.Count + startedGames.Count;
+                        Dispatcher.UIThread.Invoke(() => { GamesSource.Items = _currentGames; GamesCount = count; });
 
                         // Options are saved only when a filter toggle started the run.
                         if (saveOptions)
@@ -233,7 +236,7 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
             foreach (var openedGame in openedGames)
             {
                 // Entries whose type is not Opened pass through every filter unchanged.
-                if (openedGame.Type != GameType.Opened)
+                if (openedGame.Type != GameModelType.Room)
                 {
                     result.Add(openedGame);
                     continue;

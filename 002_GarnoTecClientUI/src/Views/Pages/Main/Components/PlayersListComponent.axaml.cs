@@ -8,7 +8,7 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
 	/// The grid binds PlayersSource from the inherited DataContext, so whatever is assigned there
 	/// must expose that property.
 	/// </summary>
-	public class PlayersListComponent : UserControl
+	public partial class PlayersListComponent : UserControl
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="PlayersListComponent"/> class.
@@ -16,15 +16,6 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
 		public PlayersListComponent()
 		{
 			this.InitializeComponent();
-		}
-
-		[SuppressMessage("Style", "IDE0060:Remove unused parameter", Justification = "Required by the AvaloniaXamlLoader.")]
-		public void InitializeComponent(bool loadXaml = true)
-		{
-			if (loadXaml)
-			{
-				AvaloniaXamlLoader.Load(this);
-			}
 		}
 	}
 }

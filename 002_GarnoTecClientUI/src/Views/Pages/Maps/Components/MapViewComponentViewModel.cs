@@ -29,7 +29,7 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
 {
     private readonly ModContentProvider _modProvider;
     private readonly LocaleManager _localeManager;
-    private readonly MapsRepository _mapsRepository;
+    private readonly IMapsRepository _mapsRepository;
     private readonly MapManagerService _mapManagerService;
     private readonly ProgressTasksComponentViewModel _progressTasksViewModel;
 
@@ -47,7 +47,7 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
     private bool CanMakeAction => CanFunction && FirstVerified && !FirstVerifyInProgress && !ActionInProgress;
     private bool CanFunction => Options.CurrentDir != null && BaseMaps != null;
 
-    public MapViewComponentViewModel(ModContentProvider modProvider, MapsRepository mapsRepository,
+    public MapViewComponentViewModel(ModContentProvider modProvider, IMapsRepository mapsRepository,
         MapManagerService mapManagerService, ProgressTasksComponentViewModel progressTasksViewModel,
         LocaleManager localeManager)
     {
@@ -167,10 +167,10 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
             var map = BaseMaps[i];
             var lastState = map.State;
             map.SetState(MapState.InProcess);
-            progressListener.Report(speedMessage: string.Format(verifyingMapTemplate.Value, map.Name));
+            progressListener.Report(extraInfo: string.Format(verifyingMapTemplate.Value, map.Name));
             try
             {
-                var modInfo = await mapVerifier.Verify(installDir, await _modProvider.GetByIdAsync(map.Id));
+                var modInfo = await mapVerifier.Verify(installDir, await _modProvider.GetByIdAsync(map.Id), true);
                 // A null result from the verifier counts as Installed. Invalid files win over
                 // missing ones, so a map with both is shown as NotUpdated, not NotInstalled.
                 map.SetState(modInfo != null
@@ -183,7 +183,7 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
 
                 // Each verified map adds one step toward the total of BaseMaps.Count set above. A
                 // map that fails to verify adds none.
-                progressListener.Report($"{i + 1}/{BaseMaps.Count} {verifyOperationName.Value}", progress: 1);
+                progressListener.Report($"{i + 1}/{BaseMaps.Count} {verifyOperationName.Value}", progressIncrease: 1);
             }
             catch (Exception ex)
             {
@@ -259,7 +259,7 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
                 (Options.CurrentDir!.Location[0], unpackedMapsSize)
             ))
         {
-            var mapsSize = BytesFormatter.Format(packedMapsSize);
+            var mapsSize = CoreExtensions.BytesLengthToString(packedMapsSize);
             Log.Warning("C drive must have at least {FormattedSize} of free space", mapsSize);
             // This clears ActionInProgress, so the action can be retried once space is freed.
             CancelMapsAction();

@@ -39,6 +39,7 @@ public sealed partial class MapItemViewModel : ViewModelBase, ISearchable<IMapMe
     public int Id { get; }
     public string Name { get; }
     public string Authors { get; }
+    public string Description { get; }
     public string Players { get; }
     public string Size { get; }
     public long PackedSize { get; }
@@ -54,6 +55,7 @@ public sealed partial class MapItemViewModel : ViewModelBase, ISearchable<IMapMe
         Id = mapDesc.Mod.Id;
         Name = mapDesc.Mod.ModName;
         Authors = mapDesc.Mod.Authors;
+        Description = mapDesc.Mod.Description;
         Players = mapDesc.Players.ToString();
         Size = mapDesc.Size;
         PackedSize = mapDesc.Mod.PackedSize;

@@ -3,7 +3,7 @@ using Avalonia.Markup.Xaml;
 
 namespace GarnoTec.Client.UI.Views.Pages.Patches.Components;
 
-public class PatchManagerComponent : UserControl
+public partial class PatchManagerComponent : UserControl
 {
     public PatchManagerComponent()
     {

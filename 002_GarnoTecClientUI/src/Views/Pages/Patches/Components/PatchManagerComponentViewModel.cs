@@ -100,6 +100,6 @@ public partial class PatchManagerComponentViewModel : PageComponentViewModelBase
         nonVerifedPatchNamesString.AppendJoin("\n* ", nonVerifedPatchNames);
 
 
-        await _userCommunicationService.ShowText(_localeManager.GetResourceString("Error.PatchVerifyText") + nonVerifedPatchNamesString, _localeManager.GetResourceString("Error.PatchVerifyTitle"));
+        await _userCommunicationService.ShowText(_localeManager.GetResourceString("Error.PatchVerifyTitle"), _localeManager.GetResourceString("Error.PatchVerifyText") + nonVerifedPatchNamesString);
     }
 }

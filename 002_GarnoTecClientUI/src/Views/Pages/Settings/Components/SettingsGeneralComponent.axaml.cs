@@ -17,22 +17,10 @@ namespace GarnoTec.Client.UI.Views.Pages.Settings.Components;
 /// <summary>
 /// Its compiled markup bindings expect a SettingsViewModel as data context.
 /// </summary>
-public class SettingsGeneralComponent : UserControl
+public partial class SettingsGeneralComponent : UserControl
 {
     public SettingsGeneralComponent()
     {
         InitializeComponent(true);
-    }
-
-    /// <summary>
-    /// Passing false skips loading the paired markup, leaving the control without content or
-    /// bindings.
-    /// </summary>
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
     }
 }

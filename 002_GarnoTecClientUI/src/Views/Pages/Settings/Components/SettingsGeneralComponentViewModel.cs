@@ -29,8 +29,8 @@ public sealed partial class SettingsGeneralComponentViewModel : ComponentViewMod
     /// <summary>
     /// Option lists for the theme and language pickers, in enum declaration order.
     /// </summary>
-    public static AppTheme[] Themes { get; } = Enum.GetValues<AppTheme>();
-    public static AppLanguage[] Languages { get; } = Enum.GetValues<AppLanguage>();
+    public static AppThemes[] Themes { get; } = Enum.GetValues<AppThemes>();
+    public static AppLanguages[] Languages { get; } = Enum.GetValues<AppLanguages>();
 
     [ObservableProperty] private bool _isDeleteCacheEnabled = true;
 
@@ -74,7 +74,7 @@ public sealed partial class SettingsGeneralComponentViewModel : ComponentViewMod
     /// <summary>
     ///     Selected app theme.
     /// </summary>
-    public static AppTheme SelectedTheme
+    public static AppThemes SelectedTheme
     {
         get => Options.Theme;
         set
@@ -92,7 +92,7 @@ public sealed partial class SettingsGeneralComponentViewModel : ComponentViewMod
     /// <summary>
     ///     Selected language.
     /// </summary>
-    public static AppLanguage SelectedLanguage
+    public static AppLanguages SelectedLanguage
     {
         get => Options.Lang;
         set
@@ -110,7 +110,7 @@ public sealed partial class SettingsGeneralComponentViewModel : ComponentViewMod
     /// <summary>
     ///     Returns formatted cache size
     /// </summary>
-    public string FormattedCacheSize => BytesFormatter.Format(AppDataUtils.GetCacheSize());
+    public string FormattedCacheSize => CoreExtensions.BytesLengthToString(AppDataUtils.GetCacheSize());
 
     /// <summary>
     ///     Enable caching map image.
@@ -139,7 +139,7 @@ public sealed partial class SettingsGeneralComponentViewModel : ComponentViewMod
     {
         try
         {
-            await _clipboardService.CopyTextAsync(_hwidProvider.GenerateHwid().ToHwid().ToString());
+            await _clipboardService.CopyTextAsync(_hwidProvider.GenerateHwid().ToHWID().ToString());
             _progressTasks.AttachInfoTask(InfoTask.Info(_localeManager["InfoTask.Info.Copied"], null, 1500, null));
         }
         catch (Exception e)

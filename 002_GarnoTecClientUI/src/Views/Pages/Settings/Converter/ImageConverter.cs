@@ -8,7 +8,7 @@ namespace GarnoTec.Client.UI.Views.Pages.Settings.Converter;
 
 public static class ImageConverter
 {
-    public static readonly FuncValueConverter<AppLanguage, Bitmap?> ToFlagFromLanguage = new(lang =>
+    public static readonly FuncValueConverter<AppLanguages, Bitmap?> ToFlagFromLanguage = new(lang =>
     {
         // Each conversion opens a new bitmap; the file must exist under Assets/Images.
         return new Bitmap(AssetLoader.Open(new Uri(
@@ -18,13 +18,13 @@ public static class ImageConverter
             GetFlagFile(lang))));
     });
 
-    private static string GetFlagFile(AppLanguage lang)
+    private static string GetFlagFile(AppLanguages lang)
     {
         // Any language other than Rus or Esp falls back to the US flag.
         return lang switch
         {
-            AppLanguage.Rus => "FlagRU.png",
-            AppLanguage.Esp => "FlagES.png",
+            AppLanguages.Russian => "FlagRU.png",
+            AppLanguages.Spanish => "FlagES.png",
             _ => "FlagUS.png"
         };
     }

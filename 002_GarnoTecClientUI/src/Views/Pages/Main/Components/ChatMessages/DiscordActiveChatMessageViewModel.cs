@@ -10,7 +10,7 @@ public sealed record DiscordActiveChatMessageViewModel
 		string Text = ""
 	) : IChatMessageViewModel
 {
-	public ChatMessageType Type => ChatMessageType.Discord;
+	public ChatMessageType Type => ChatMessageType.DiscordActive;
 
 	public DiscordActiveChatMessageViewModel(ServerChatMessage chatMessage)
 		: this(

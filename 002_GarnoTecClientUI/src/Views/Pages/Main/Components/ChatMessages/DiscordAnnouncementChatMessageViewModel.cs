@@ -14,7 +14,7 @@ public sealed record DiscordAnnouncementChatMessageViewModel
 	/// Only Type differs from the normal post record, so change the time conversion in both records
 	/// together.
 	/// </summary>
-	public ChatMessageType Type => ChatMessageType.Announcement;
+	public ChatMessageType Type => ChatMessageType.DiscordAnnouncement;
 
 	public DiscordAnnouncementChatMessageViewModel(ServerChatMessage chatMessage)
 		: this(

@@ -9,7 +9,7 @@ public sealed record LauncherRegularChatMessageViewModel(
     string Text = "")
     : IChatMessageViewModel
 {
-    public ChatMessageType Type => ChatMessageType.Regular;
+    public ChatMessageType Type => ChatMessageType.LauncherRegular;
 
     /// <summary>
     /// Time is read as UTC ticks and throws if out of range. Only local 24-hour hours and minutes
