@@ -18,6 +18,7 @@ using GarnoTec.Client.UI.Views.Pages.Settings.Components;
 using GarnoTec.Client.UI.Views.Windows.Main;
 using GarnoTec.Client.UI.Views.Windows.Main.Components;
 using GarnoTec.ClientCore.Interfaces;
+using GarnoTec.ClientCore.Patches;
 using GarnoTec.ClientCore.Util;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -67,6 +68,11 @@ public static class UiServices
             .AddSingleton<MapSearchComponentViewModel>()
             .AddSingleton<MapViewComponentViewModel>()
             .AddSingleton<PatchManagerComponentViewModel>()
+            // The patches page lists these (Patch12 stays the launcher's own).
+            .AddTransient<PatchBase>(sp => sp.GetRequiredService<PatchUnlockRaces>())
+            .AddTransient<PatchBase>(sp => sp.GetRequiredService<PatchRuFont>())
+            .AddTransient<PatchBase>(sp => sp.GetRequiredService<PatchCamera>())
+            .AddTransient<PatchBase>(sp => sp.GetRequiredService<PatchRemoveWeather>())
             .AddSingleton<SettingsGeneralComponentViewModel>()
             .AddSingleton<SettingsDowSsComponentViewModel>()
 

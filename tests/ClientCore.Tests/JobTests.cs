@@ -93,4 +93,90 @@ public class JobTests(CoreFixture core)
         var stats = await Server.hc.GetStatisticsList(new GetStatsRequest { TextContains = rival });
         Assert.Equal(1, Assert.Single(stats.Stats).Losses);
     }
+
+    [Fact]
+    public async Task LauncherStartsTheGameInItsFolderWithItsRunOptions_AndPatch12ForTheSteamBuild()
+    {
+        var launcher = Di.Get<SoulstormLauncherService>();
+        var plain = new SoulstormDirModel(CopyOfGame("launch-plain"));
+        plain.GameSettings.SsRunOptions.Window = true;
+        plain.GameSettings.SsRunOptions.ExtraOptionsText = "-extra";
+        await launcher.LaunchSoulstorm("mymod", false, plain);
+        Stop(Started(plain.Location));
+        Assert.Equal("-window -nomovies -extra -modname mymod", File.ReadAllText(Path.Combine(plain.Location, "launch-arguments.txt")).Trim());
+
+        // The Steam build (1.3) is started as the 1.2 executable of patch 1.2, which is installed from the server first.
+        var steam = CopyOfGame("launch-steam");
+        WriteSteamBuildExe(Path.Combine(steam, "Soulstorm.exe"));
+        var steamDir = new SoulstormDirModel(steam);
+        Assert.True(steamDir.IsSteam);
+        if (Directory.Exists(Config.Patch12Folder))
+            Directory.Delete(Config.Patch12Folder, true);
+        // The server's sample 1.2 executable is not a program of this machine: it is installed, and its start fails.
+        await Assert.ThrowsAnyAsync<System.ComponentModel.Win32Exception>(() => launcher.LaunchSoulstorm("dxp2", false, steamDir));
+        Assert.StartsWith("Sample file", File.ReadAllText(Config.Patch12Exe));
+        File.Copy(Path.Combine(core.GameDir, "Soulstorm.exe"), Config.Patch12Exe, true);
+        await launcher.LaunchSoulstorm("dxp2", false, steamDir);
+        Stop(Started(steam));
+        Assert.Equal("-nomovies -modname dxp2", File.ReadAllText(Path.Combine(steam, "launch-arguments.txt")).Trim());
+    }
+
+    private string CopyOfGame(string name)
+    {
+        var copy = Path.Combine(core.Root, name);
+        foreach (var file in Directory.GetFiles(core.GameDir, "*", SearchOption.AllDirectories))
+        {
+            var target = Path.Combine(copy, Path.GetRelativePath(core.GameDir, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+            File.Copy(file, target);
+        }
+        return copy;
+    }
+
+    /// <summary>
+    /// The game process started in the folder, as the launcher's process queries see it.
+    /// </summary>
+    private static System.Diagnostics.Process Started(string folder)
+    {
+        System.Diagnostics.Process game = null;
+        bool InFolder(System.Diagnostics.Process p)
+        {
+            try { return new DirectoryInfo($"/proc/{p.Id}/cwd").LinkTarget == folder; }
+            catch (IOException) { return false; }
+        }
+        CoreFixture.Until(() => (game = ProcessQueryCacheService.Instance.GetProcesses("Soulstorm", 0).FirstOrDefault(InFolder)) != null, 10);
+        return game;
+    }
+
+    /// <summary>
+    /// Stops the game, and asks again so that the core's loops no longer see it.
+    /// </summary>
+    private static void Stop(System.Diagnostics.Process game)
+    {
+        game.Kill();
+        game.WaitForExit();
+        CoreFixture.Until(() => ProcessQueryCacheService.Instance.GetProcesses("Soulstorm", 0).All(p => p.Id != game.Id), 10);
+    }
+
+    /// <summary>
+    /// A minimal Windows executable (PE32) whose import table names steam_api.dll, as the Steam build's does.
+    /// </summary>
+    private static void WriteSteamBuildExe(string path)
+    {
+        var pe = new byte[0x400];
+        void U16(int at, int value) => BitConverter.GetBytes((ushort)value).CopyTo(pe, at);
+        void U32(int at, int value) => BitConverter.GetBytes(value).CopyTo(pe, at);
+        U16(0, 0x5A4D); U32(0x3C, 0x40);                                  // "MZ", where the PE header is
+        U32(0x40, 0x4550); U16(0x44, 0x14C); U16(0x46, 1);                // "PE", i386, one section
+        U16(0x54, 0xE0); U16(0x56, 0x102);                                // optional header size; 32-bit executable
+        const int opt = 0x58;
+        U16(opt, 0x10B); U32(opt + 32, 0x1000); U32(opt + 36, 0x200);     // PE32; section and file alignment
+        U32(opt + 56, 0x2000); U32(opt + 60, 0x200); U32(opt + 92, 16);   // image and headers size; 16 directories
+        U32(opt + 104, 0x1000); U32(opt + 108, 40);                       // the import directory
+        System.Text.Encoding.ASCII.GetBytes(".idata").CopyTo(pe, 0x138);  // its section: at 0x1000 in memory, 0x200 in the file
+        U32(0x138 + 8, 0x200); U32(0x138 + 12, 0x1000); U32(0x138 + 16, 0x200); U32(0x138 + 20, 0x200);
+        U32(0x200 + 12, 0x1040);                                          // one import descriptor, naming...
+        System.Text.Encoding.ASCII.GetBytes("steam_api.dll").CopyTo(pe, 0x240);
+        File.WriteAllBytes(path, pe);
+    }
 }

@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using Communication;
 using GarnoTec.ClientCore;
+using GarnoTec.ClientCore.Models;
 using GarnoTec.ClientCore.Mods;
 using GarnoTec.ClientCore.Repositories;
 using GarnoTec.ClientCore.Util;
@@ -65,6 +66,14 @@ public class RuleTests(CoreFixture core)
         Assert.Equal(hash, Options.ModContents[77]);
         Assert.Equal(core.GameDir, Options.CurrentDir.Location);
         Options.ExpandGameOnLoad = true;
+    }
+
+    [Fact]
+    public async Task AProgressTaskCancelledBeforeItStarts_StillEndsItsProgress()
+    {
+        // Else its progress card (a verify cancelled by a change of game folder) stays for good.
+        var task = ProgressTask.Run((_, _) => Task.CompletedTask, new CancellationToken(true));
+        await foreach (var _ in task.ProgressListener.Listen().WithCancellation(new CancellationTokenSource(5000).Token)) { }
     }
 
     [Fact]

@@ -14,7 +14,13 @@ namespace ClientUI.Tests;
 public sealed class PickerDouble(ProgressTasksComponentViewModel progressTasks) : IUserCommunicationService
 {
     public static string NextPickedFolder;
-    public Task ShowText(string title = "", string text = "") => Task.CompletedTask;
+    public static readonly List<string> Shown = [];
+    public Task ShowText(string title = "", string text = "")
+    {
+        Shown.Add(title + ": " + text);
+        return Task.CompletedTask;
+    }
+
     public Task ShowTextWindow(string title = "", string text = "") => Task.CompletedTask;
     public Task<bool> ShowYesNoText(string title, string text) => Task.FromResult(true);
     public Task<string> ShowSoulstormDirPicker(string title) => Task.FromResult(NextPickedFolder);

@@ -104,8 +104,13 @@ public class ShellTests
         _ = Get<UdpConnectionServiceWorker>().StartAsync(CancellationToken.None);
         WaitFor(() => Footer.IsServerAlive);
 
-        WeakReferenceMessenger.Default.Send(new PlayersInfoMessage([new PlayerModel(false, "A", 1), new PlayerModel(true, "B", 2)]));
-        WaitFor(() => Footer.PlayersCount == 2);
+        // Sent again until it is the last word: the lobby updater's own player lists come every 3 s.
+        WaitFor(() =>
+        {
+            WeakReferenceMessenger.Default.Send(new PlayersInfoMessage([new PlayerModel(false, "A", 1), new PlayerModel(true, "B", 2)]));
+            Dispatcher.UIThread.RunJobs();
+            return Footer.PlayersCount == 2;
+        });
         Footer.IsPlayersListOpen = !Footer.IsPlayersListOpen;
         Assert.Equal(Footer.IsPlayersListOpen, Get<PlayersListComponentViewModel>().PlayersOpened);
         Assert.Equal(Footer.IsPlayersListOpen, UiState.Load().PlayersOpened);

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Headless;
@@ -11,6 +12,10 @@ using GarnoTec.ClientCore.Util;
 using Microsoft.Extensions.DependencyInjection;
 
 [assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(ClientUI.Tests.TestSetup))]
+// One application and one set of services for all tests, as in the program: its loops (lobby, chat,
+// maps) and static state (options, messenger) are the process's, so a new app per test would leave
+// the old ones running against the new one.
+[assembly: Avalonia.Headless.AvaloniaTestIsolation(Avalonia.Headless.AvaloniaTestIsolationLevel.PerAssembly)]
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ClientUI.Tests;
@@ -24,13 +29,23 @@ public static class TestSetup
     public static readonly string Root = Directory.CreateTempSubdirectory("clientui-tests").FullName;
 
     /// <summary>
-    /// As the README's start command: stubs/bin (cmd.exe, wmic) on PATH.
+    /// As the README's start command: stubs/bin (cmd.exe, wmic) on PATH, and the stand-in server
+    /// (HTTP 5192, VLAN UDP 5193, apart from the other tests' ports), named by a clientsettings.json
+    /// in the working folder.
     /// </summary>
     [ModuleInitializer]
     internal static void UseTempSettingsFolderAndStandIns()
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Root, "config")).FullName);
         Environment.SetEnvironmentVariable("PATH", RepoPath("stubs/bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
+        var server = Directory.GetFiles(RepoPath("stubs/GarnoTecServer/bin"), "GarnoTecServer.dll", SearchOption.AllDirectories).MaxBy(File.GetLastWriteTimeUtc)!;
+        var process = Process.Start(new ProcessStartInfo("dotnet", [server, "5192", "5193"]) { RedirectStandardOutput = true })!;
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => process.Kill();
+        Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Root, "work")).FullName);
+        File.WriteAllText("clientsettings.json", """{"ServerAddresses":{"ServerAddress":["http://127.0.0.1:5192/"],"VlanServerAddress":"127.0.0.1:5193"}}""");
+        using var http = new HttpClient();
+        for (var i = 0; i < 150 && !http.GetAsync("http://127.0.0.1:5192/api/OnlineState").ContinueWith(t => t.IsCompletedSuccessfully).Result; i++)
+            Thread.Sleep(200);
     }
 
     public static AppBuilder BuildAvaloniaApp()

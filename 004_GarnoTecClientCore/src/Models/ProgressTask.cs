@@ -79,7 +79,9 @@ public sealed class ProgressTask
             {
                 progressTask.ProgressListener.TryComplete();
             }
-        }, token);
+            // Not given the token: a task cancelled before it started would never complete its
+            // listener, and its progress card would stay. The task itself checks the token.
+        });
 
         return progressTask;
     }

@@ -32,9 +32,9 @@ public sealed class PatchRuFont : PatchBase
         // Counts as applied if either locale folder exists, or if EnginLoc.sga is not 2820217
         // bytes long. With neither folder present and the file absent, FileInfo.Length throws
         // FileNotFoundException.
-        IsApplied = Directory.Exists(dir + "\\Engine\\Locale\\Russian")
-                    || Directory.Exists(dir + "\\Engine\\Locale\\English\\data")
-                    || !(new FileInfo(dir + "\\Engine\\Locale\\English\\EnginLoc.sga").Length == 2820217);
+        IsApplied = Directory.Exists(Path.Combine(dir, "Engine", "Locale", "Russian"))
+                    || Directory.Exists(Path.Combine(dir, "Engine", "Locale", "English", "data"))
+                    || !(new FileInfo(Path.Combine(dir, "Engine", "Locale", "English", "EnginLoc.sga")).Length == 2820217);
         return IsApplied;
     }
 

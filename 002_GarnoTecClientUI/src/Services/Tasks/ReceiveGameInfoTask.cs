@@ -31,16 +31,17 @@ public sealed class ReceiveGameInfoTask : IBackgroundTask
 		foreach (var openGame in serverState.openGames)
 		{
 			// The lock prefix becomes part of the display name, so search also matches it.
-			var name = (openGame.hasPassword ? "🔒 " : "") + openGame.gameName.Trim();
+			// The server may leave an open game's texts null (OnlineState.OpenGame); search, the mod filter and sorting need strings.
+			var name = (openGame.hasPassword ? "🔒 " : "") + (openGame.gameName ?? "").Trim();
 			currentGames.Add(new GameModel(
 				GenerateModeString(openGame),
 				name.Trim(),
 				openGame.hasPassword,
-				openGame.map,
+				openGame.map ?? "",
 				LocaleManager.GetDummyLocalizedText(GenerateStateString(openGame)),
 				GameModelType.Room,
-				openGame.mod,
-				openGame.engineVersion
+				openGame.mod ?? "",
+				openGame.engineVersion ?? ""
 			));
 		}
 
@@ -65,7 +66,7 @@ public sealed class ReceiveGameInfoTask : IBackgroundTask
 			// teams give "FFA", while two solo teams give "1x1".
 			var groups = game.players.GroupBy(x => x.team).OrderBy(x => x.Key).Select(x => x.Count()).ToArray();
 			var gameType = groups.Length > 2 && groups.All(x => x == 1) ? "FFA" : string.Join('x', groups);
-			gamesInProgress.Add(new GameModel(gameType, players, false, game.MapName, state, GameModelType.InProgress, "", "", game.gameTime));
+			gamesInProgress.Add(new GameModel(gameType, players, false, game.MapName ?? "", state, GameModelType.InProgress, "", "", game.gameTime));
 		}
 
 		// The server request has already finished at this point. Cancellation only stops the

@@ -53,7 +53,7 @@ public class SoulstormLauncherService
         await EnsurePatchesApplied(soulstormDir, launchPath, useSteam);
         await _hookService.StartGame(new System.Diagnostics.ProcessStartInfo(launchPath, runOptions)
         {
-            WorkingDirectory = Options.CurrentDir.Location
+            WorkingDirectory = soulstormDir.Location
         });
     }
 
@@ -104,7 +104,8 @@ public class SoulstormLauncherService
                 }
                 bool expectedCoreCountLimiterPatch = soulstormDir.GameSettings.SsRunOptions.CoreCountLimiterPatch ??
                                                      Config.CoreCountLimiterPatchDefault;
-                if (await soulstormDir.IsCoreCountLimiterPatched != expectedCoreCountLimiterPatch)
+                // Null: an executable this patch can't be set on (no load configuration); it starts as it is.
+                if (await soulstormDir.IsCoreCountLimiterPatched is bool limited && limited != expectedCoreCountLimiterPatch)
                 {
                     patchApplied = true;
                     CoreCountLimitPatcher.SetCoreCountLimited(launchPath, 

@@ -123,7 +123,8 @@ public partial class ChatComponentViewModel : PageComponentViewModelBase<MainPag
 
         if (Options.MasterSound && Options.ChatSound)
         {
-            Console.Beep(450, 300);
+            // The tone overload exists only on Windows (elsewhere it throws); other systems ring the terminal bell.
+            if (OperatingSystem.IsWindows()) Console.Beep(450, 300); else Console.Beep();
         }
     }
 

@@ -152,7 +152,9 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
     private async Task VerifyMapsProgressTask(ProgressListenerModel progressListener,
         CancellationToken token)
     {
-        var installDir = Options.CurrentDir!.MapsDir;
+        // Nothing to check without a game folder (choosing one verifies again).
+        if (Options.CurrentDir == null) return;
+        var installDir = Options.CurrentDir.MapsDir;
         var mapVerifier = Di.Get<ModificationVerifier>();
 
         var verifyOperationName = _localeManager["PTask.VerifyingMaps"];
@@ -223,7 +225,10 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
         // A null result leaves the shown list as it is.
         if (searchResult == null) return;
 
-        Maps = searchResult;
+        // The query's order; its keys (players, size) are numbers in text, so "1024" goes after "128".
+        var key = query.SortBy.Compile();
+        Func<MapItemViewModel, long> number = m => long.TryParse(key(m)?.ToString(), out var n) ? n : 0;
+        Maps = (query.IsDesc ? searchResult.OrderByDescending(number).ThenByDescending(key) : searchResult.OrderBy(number).ThenBy(key)).ToList();
     }
 
     private void ResetMaps()

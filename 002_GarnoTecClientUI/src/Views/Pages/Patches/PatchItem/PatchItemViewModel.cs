@@ -33,7 +33,12 @@ public partial class PatchItemViewModel : ViewModelBase
     Name = localeManager[_patch.Identifier];
   }
 
-  public bool IsApplied => _patch.IsApplied;
+  /// <summary>
+  /// What the switch shows: its click writes here (its command then runs Toggle), and the patch's
+  /// state is set back after each check or toggle, so the switch follows it also when the state did
+  /// not change (a patch that can't be removed).
+  /// </summary>
+  [ObservableProperty] private bool _isApplied;
 
   public Task Toggle()
   {
@@ -44,7 +49,7 @@ public partial class PatchItemViewModel : ViewModelBase
       IsEnabled = false;
       try
       {
-        if (IsApplied == false)
+        if (_patch.IsApplied == false)
         {
           Log.Information("Patch: applying {Name}", Name);
           await _patch.Apply();
@@ -61,7 +66,7 @@ public partial class PatchItemViewModel : ViewModelBase
             Log.Debug($"Patch: cant remove. Reapplying...");
             _progressTasksService.AttachInfoTask(InfoTask.Error(_localeManager["Error.PatchCantBeRemoved"], _localeManager["Reapplying"]));
             await _patch.Apply();
-            OnPropertyChanged(nameof(IsApplied));
+            IsApplied = _patch.IsApplied;
           }
         }
       }
@@ -72,7 +77,7 @@ public partial class PatchItemViewModel : ViewModelBase
 
         // Chooses the error keys from the state after the failure. A patch still applied counts as
         // a failed removal, giving "Error.PatchRemoveTitle".
-        var str = IsApplied ? "Remove" : "Apply";
+        var str = _patch.IsApplied ? "Remove" : "Apply";
         _progressTasksService.AttachInfoTask(InfoTask.Error(
           _localeManager[$"Error.Patch{str}Title"],
           _localeManager[$"Error.Patch{str}Text", Name]
@@ -80,9 +85,8 @@ public partial class PatchItemViewModel : ViewModelBase
       }
       finally
       {
-        // IsApplied is read straight from the patch, so listeners are notified by hand after every
-        // attempt.
-        OnPropertyChanged(nameof(IsApplied));
+        // The switch takes the patch's state after every attempt.
+        IsApplied = _patch.IsApplied;
         IsEnabled = true;
       }
     });
@@ -97,7 +101,7 @@ public partial class PatchItemViewModel : ViewModelBase
     try
     {
       await _patch.Verify();
-      OnPropertyChanged(nameof(IsApplied));
+      IsApplied = _patch.IsApplied;
       return true;
     }
     catch (Exception e)

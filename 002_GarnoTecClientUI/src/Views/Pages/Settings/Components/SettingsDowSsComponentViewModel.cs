@@ -74,7 +74,8 @@ public sealed class SettingsDowSsComponentViewModel : ComponentViewModelBase
         {
             Options.ExpandGameOnLoad = value;
 
-            SoulstormGameExpander.Instance.ChangeState(SoulstormConsoleReaderService.Instance, value);
+            // Listens while either of the two is on (as Options.Load subscribes it).
+            SoulstormGameExpander.Instance.ChangeState(SoulstormConsoleReaderService.Instance, SoulstormGameExpander.IsAnyExpandSettingEnabled());
         }
     }
 
@@ -85,7 +86,8 @@ public sealed class SettingsDowSsComponentViewModel : ComponentViewModelBase
         {
             Options.ExpandGameOnStart = value;
 
-            SoulstormGameExpander.Instance.ChangeState(SoulstormConsoleReaderService.Instance, value);
+            // Listens while either of the two is on (as Options.Load subscribes it).
+            SoulstormGameExpander.Instance.ChangeState(SoulstormConsoleReaderService.Instance, SoulstormGameExpander.IsAnyExpandSettingEnabled());
         }
     }
 

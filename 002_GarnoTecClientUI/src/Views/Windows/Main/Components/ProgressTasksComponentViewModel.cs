@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics.CodeAnalysis;
 using Avalonia.Collections;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using GarnoTec.Client.UI.Models;
@@ -34,8 +35,17 @@ namespace GarnoTec.Client.UI.Views.Windows.Main.Components
             SetTasksCountListeners();
         }
 
+        /// <summary>
+        /// The lists are bound to the panel, so they change on the UI thread only: attaching from
+        /// another thread is posted there, and so is the removal when an item ends (its own thread).
+        /// </summary>
         public void AttachInfoTask(InfoTask infoTask)
         {
+            if (!Dispatcher.UIThread.CheckAccess())
+            {
+                Dispatcher.UIThread.Post(() => AttachInfoTask(infoTask));
+                return;
+            }
             InfoTaskItemViewModel taskVm = new(infoTask);
 
             while (InfoTasks.Count > 5) InfoTasks.Pop().End();
@@ -49,14 +59,19 @@ namespace GarnoTec.Client.UI.Views.Windows.Main.Components
 
             // The item removes itself from the list once its display time ends or it is ended
             // early.
-            taskVm.Start(() => InfoTasks.Remove(taskVm));
+            taskVm.Start(() => Dispatcher.UIThread.Post(() => InfoTasks.Remove(taskVm)));
         }
 
         public void AttachProgressTask(ProgressTask progressTask)
         {
+            if (!Dispatcher.UIThread.CheckAccess())
+            {
+                Dispatcher.UIThread.Post(() => AttachProgressTask(progressTask));
+                return;
+            }
             ProgressTaskItemViewModel taskVm = new(progressTask);
             ProgressTasks.Add(taskVm);
-            taskVm.StartAndListen(() => ProgressTasks.Remove(taskVm));
+            taskVm.StartAndListen(() => Dispatcher.UIThread.Post(() => ProgressTasks.Remove(taskVm)));
         }
 
         private void SetTasksCountListeners()
