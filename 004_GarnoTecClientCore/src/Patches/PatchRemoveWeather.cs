@@ -7,7 +7,7 @@ namespace GarnoTec.ClientCore.Patches;
 /// Installs its files straight into the game directory from the cache folder. Verify checks the
 /// same directory with the same content.
 /// </summary>
-public sealed class PatchRemoveWeather : PatchBase
+public class PatchRemoveWeather : PatchBase
 {
     private readonly ModContentProvider _modProvider;
     private readonly ModificationVerifier _modVerifier;
@@ -19,7 +19,8 @@ public sealed class PatchRemoveWeather : PatchBase
     public PatchRemoveWeather(ModContentProvider modProvider,
                               ModificationVerifier modVerifier,
                               ModificationInstaller modInstaller,
-                              ModificationUninstaller modUninstaller) : base("internal_weatherRemover")
+                              ModificationUninstaller modUninstaller,
+                              string identifier = "internal_weatherRemover") : base(identifier)
     {
         _modProvider = modProvider;
         _modVerifier = modVerifier;
