@@ -136,7 +136,7 @@ public class GameSearcher : IProgressTask
     public static LastFileOperationModel GetLatestTestStatsLua(int processScanDelay)
     {
         return GetLatestTestStatsLua(WorkingDirectoryFromGameProcess(processScanDelay))
-               ?? GetLatestTestStatsLua(Options.CurrentDir.Location);
+               ?? GetLatestTestStatsLua(Options.CurrentDir?.Location);
     }
 
     public static string GetEngineUcs(int processScanDelay)
@@ -209,7 +209,7 @@ public class GameSearcher : IProgressTask
     /// </summary>
     private static LastFileOperationModel GetLatestTestStatsLua(string path)
     {
-        if (!Directory.Exists(path + "\\Profiles\\"))
+        if (path == null || !Directory.Exists(Path.Combine(path, "Profiles")))
             return null;
 
         var latest = new LastFileOperationModel
@@ -217,14 +217,14 @@ public class GameSearcher : IProgressTask
             OperationDate = new DateTime(1950, 1, 1),
         };
 
-        foreach (var directory in Directory.GetDirectories(path + "\\Profiles\\"))
+        foreach (var directory in Directory.GetDirectories(Path.Combine(path, "Profiles")))
             try
             {
-                var modified = File.GetLastWriteTime(directory + "\\testStats.Lua");
+                var modified = File.GetLastWriteTime(Path.Combine(directory, "testStats.Lua"));
                 if (modified > latest.OperationDate)
                 {
                     latest.OperationDate = modified;
-                    latest.Path = directory + "\\testStats.Lua";
+                    latest.Path = Path.Combine(directory, "testStats.Lua");
                 }
             }
             catch

@@ -4,7 +4,8 @@
 // MessagePack contractless, replies MessagePack contractless with Lz4BlockArray), keeps accounts
 // (one per HWID), online players, lobby rooms, games in progress, chat and posted stats in memory,
 // and runs the VLAN UDP endpoint ([PacketDiscriminator byte][Communication.Serializer body]): a
-// keep-alive is answered with the account's virtual IP, a data packet is forwarded by virtual IP.
+// keep-alive is answered with the account's virtual IP, a data packet is forwarded by virtual IP,
+// and a room announced by broadcast gives its host's lobby room the map, mod and versions it names.
 // Maps and mods are built at start from the sample files in data/<identifier>/ (data/catalog.json
 // lists them): a file is stored gzipped under the upper-case hex SHA-256 of its bytes, with 4 KiB
 // chunk hashes; a mod's ModContent is System.Text.Json of Communication.ModContent, stored gzipped
@@ -96,6 +97,8 @@ Account? ByToken(byte[]? token)
 // Online state: each client's last PlayerInfo, kept for 10 s (clients post every 3 s).
 var online = new ConcurrentDictionary<string, (PlayerInfo Info, Account? Account, DateTime Seen)>();
 var nameAccounts = new ConcurrentDictionary<string, int>();
+// The last room each virtual IP announced by broadcast over the VLAN: a room's map, mod and versions.
+var announcedRooms = new ConcurrentDictionary<uint, Communication.DowPackets.HostRoomInfo>();
 OnlineState State(bool authenticated)
 {
     foreach (var old in online.Where(x => DateTime.UtcNow - x.Value.Seen > TimeSpan.FromSeconds(10)))
@@ -109,8 +112,12 @@ OnlineState State(bool authenticated)
                 p.race, p.team, p.buildingsRazed, p.buildingsLost, p.unitsKilled, p.unitsLost, p.playerName)).ToArray(), i.MapName))
             .ToArray(),
         clients.Where(c => c.Info.LobbyInfo != null && c.Info.inGameInfo == null).GroupBy(c => c.Info.LobbyInfo!.HostRoomUid)
-            .Select(g => new OnlineState.OpenGame(g.Count(), g.Count(), 0, 0, g.First().Info.LobbyInfo!.GameMode, g.First().Info.LobbyInfo!.TeamsCount)
-                { gameName = string.Join(", ", g.Select(c => c.Info.name)) })
+            .Select(g => (Game: g, Room: g.First().Account is { } host ? announcedRooms.GetValueOrDefault(VirtualIpConverter.FromAccountId(host.Id)) : null))
+            .Select(x => new OnlineState.OpenGame(x.Game.Count(), x.Game.Count(), 0, 0, x.Game.First().Info.LobbyInfo!.GameMode, x.Game.First().Info.LobbyInfo!.TeamsCount)
+            {
+                gameName = string.Join(", ", x.Game.Select(c => c.Info.name)), map = x.Room?.Map, mod = x.Room?.Mod, modVersion = x.Room?.Version,
+                engine = x.Room?.Engine, engineVersion = x.Room?.EngineVersion
+            })
             .ToArray(),
         clients.Where(c => c.Info.name != null)
             .Select(c => new OnlineState.Client(c.Info.inGame, c.Info.name, c.Account?.Id ?? 0, 0))
@@ -267,6 +274,8 @@ _ = Task.Run(async () =>
             else if (PacketDiscriminator.Get(received.Buffer[0]) == typeof(UdpPacketToServerData) && vlan.TryGetValue(from, out var src))
             {
                 var data = Serializer.Deserialize<UdpPacketToServerData>(received.Buffer, 1)!;
+                if (data.DestIp == uint.MaxValue && Communication.DowPackets.HostRoomInfo.TryParse(data.Data) is { } room)
+                    announcedRooms[src.Ip] = room;
                 var packet = Packet(new UdpPacketFromServerData { SrcIp = src.Ip, SrcPort = data.SrcPort, DestPort = data.DestPort, Data = data.Data });
                 foreach (var target in vlan.Where(x => DateTime.UtcNow - x.Value.Seen < TimeSpan.FromSeconds(60)
                                                        && (data.DestIp == uint.MaxValue ? x.Value.Ip != src.Ip : x.Value.Ip == data.DestIp)))

@@ -76,22 +76,26 @@ public class JobTests(CoreFixture core)
     }
 
     [Fact]
-    public async Task StatisticsServicePostsAFinishedGame()
+    public async Task AMatchTheGameWritesIntoTestStatsLuaIsPostedWithItsWinnerAndReplay()
     {
         CoreFixture.Until(() => Di.Get<AuthorizationService>().Token != null, 30);
-        var rival = "Rival" + Guid.NewGuid().ToString("N")[..6];
+        var id = Guid.NewGuid().ToString("N")[..6];
         Directory.CreateDirectory(Path.Combine(core.GameDir, "Playback"));
         await File.WriteAllBytesAsync(Path.Combine(core.GameDir, "Playback", "temp.rec"), [1, 2, 3]);
-        var game = new TestStatsLuaData
-        {
-            WinnerTeam = 0,
-            Players = [new() { Nick = "Commander", Team = 0, Race = "space_marine_race" }, new() { Nick = rival, Team = 1, Race = "ork_race" }]
-        };
+        await File.WriteAllTextAsync(Path.Combine(core.GameDir, "Profiles", "Profile1", "testStats.Lua"), $$"""
+            GSGameStats = {
+                Scenario = "2p_ash_valley",
+                Duration = 733,
+                Players = 2,
+                player_0 = { PName = "Winner{{id}}", PRace = "space_marine_race", PTeam = 0, PFnlState = 5, PHuman = 1, },
+                player_1 = { PName = "Rival{{id}}", PRace = "ork_race", PTeam = 1, PFnlState = 1, PHuman = 1, },
+            }
+            """);
 
-        await Di.Get<StatisticsService>().TryHandleTestStatsLua(game, core.GameDir);
-
-        var stats = await Server.hc.GetStatisticsList(new GetStatsRequest { TextContains = rival });
-        Assert.Equal(1, Assert.Single(stats.Stats).Losses);
+        List<GetStatsResponsePlayerStats> stats = null;
+        CoreFixture.Until(() => (stats = Server.hc.GetStatisticsList(new GetStatsRequest { TextContains = id }).Result.Stats).Count == 2, 40);
+        Assert.Equal((1, 0), stats.Where(s => s.Nickname == "Winner" + id).Select(s => (s.Victories, s.Losses)).Single());
+        Assert.Equal((0, 1), stats.Where(s => s.Nickname == "Rival" + id).Select(s => (s.Victories, s.Losses)).Single());
     }
 
     [Fact]
@@ -101,6 +105,7 @@ public class JobTests(CoreFixture core)
         var plain = new SoulstormDirModel(CopyOfGame("launch-plain"));
         plain.GameSettings.SsRunOptions.Window = true;
         plain.GameSettings.SsRunOptions.ExtraOptionsText = "-extra";
+        plain.GameSettings.SsRunOptions.LaaPatch = true; // can't be told for the stand-in executable, which starts as it is
         await launcher.LaunchSoulstorm("mymod", false, plain);
         Stop(Started(plain.Location));
         Assert.Equal("-window -nomovies -extra -modname mymod", File.ReadAllText(Path.Combine(plain.Location, "launch-arguments.txt")).Trim());

@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using Communication;
 using GarnoTec.ClientCore;
+using GarnoTec.ClientCore.Games.DawnOfWarSoulstorm.ConsoleReader;
 using GarnoTec.ClientCore.Models;
 using GarnoTec.ClientCore.Mods;
 using GarnoTec.ClientCore.Repositories;
@@ -82,5 +83,47 @@ public class RuleTests(CoreFixture core)
         Assert.Equal(new byte[] { 7, 0, 1, 48 }, BitConverter.GetBytes(VirtualIpConverter.FromAccountId(300)));
         foreach (var accountId in new[] { 1, 300, 253 * 254 })
             Assert.Equal(accountId, VirtualIpConverter.ToAccountId(VirtualIpConverter.FromAccountId(accountId)));
+    }
+
+    [Fact]
+    public void ConsoleReaderTellsEachObserverEachLineOnce_AlsoWhenAnObserverThrows()
+    {
+        var log = Path.Combine(Options.CurrentDir.Location, "warnings.log");
+        Recorder throwing = new(throws: true), recording = new(throws: false);
+        throwing.ChangeState(SoulstormConsoleReaderService.Instance, true);
+        recording.ChangeState(SoulstormConsoleReaderService.Instance, true);
+        try
+        {
+            // The reader starts at the log's end: a loading line is written until one is told.
+            CoreFixture.Until(() =>
+            {
+                File.AppendAllText(log, "GAME -- Starting mission\n");
+                return recording.Events.Contains(ConsoleReaderEvent.GameStartLoading);
+            }, 10);
+            File.AppendAllText(log, "Eliphas has joined\nAPP -- Game Start\nEliphas has left\n");
+            CoreFixture.Until(() => recording.Events.Contains(ConsoleReaderEvent.PlayerLeft), 10);
+            Thread.Sleep(2500); // two more reads
+
+            ConsoleReaderEvent[] told = [ConsoleReaderEvent.PlayerJoined, ConsoleReaderEvent.GameStarted, ConsoleReaderEvent.PlayerLeft];
+            Assert.Equal(told, recording.Events.Where(e => e != ConsoleReaderEvent.GameStartLoading));
+            Assert.Equal(recording.Events, throwing.Events);
+        }
+        finally
+        {
+            throwing.ChangeState(SoulstormConsoleReaderService.Instance, false);
+            recording.ChangeState(SoulstormConsoleReaderService.Instance, false);
+        }
+    }
+
+    private sealed class Recorder(bool throws) : ConsoleReaderObserver
+    {
+        public readonly System.Collections.Concurrent.ConcurrentQueue<ConsoleReaderEvent> Events = new();
+
+        public override void Update(ConsoleReaderEvent consoleReaderEvent)
+        {
+            Events.Enqueue(consoleReaderEvent);
+            if (throws)
+                throw new InvalidOperationException("An observer that fails, as the window expander's user32 call does here");
+        }
     }
 }

@@ -42,8 +42,8 @@ public class MainPageTests
         vm.CurrentPage = vm.Pages[0];
     }
 
-    private static GameModel Game(string name, GameModelType type, string mod = "", bool password = false, int? time = null) =>
-        new("FFA", name, password, "", new DummyLocalizedText(""), type, mod, "1.0", time);
+    private static GameModel Game(string name, GameModelType type, string mod = "", bool password = false, int? time = null, string version = "1.0") =>
+        new("FFA", name, password, "", new DummyLocalizedText(""), type, mod, version, time);
 
     [AvaloniaFact]
     public void Lobby_ListsTheServersRoomsGamesAndPlayers_AndSearchNarrowsThem()
@@ -82,33 +82,37 @@ public class MainPageTests
     }
 
     [AvaloniaFact]
-    public void GameFilters_DropLockedRoomsAndRoomsOfModsNotInstalled_AndSortingKeepsRoomsAboveGames()
+    public void GameFilters_DropLockedRoomsAndRoomsOfModsOrVersionsNotInstalled_AndSortingKeepsRoomsAboveGames()
     {
         ShowMainPage();
-        // The server's lists stay out of this one; a game folder (which has the vanilla mod, dxp2) is chosen.
+        // The server's lists stay out of this one; a game folder (its DXP2.module: dxp2, version 1.0) is chosen.
         var runner = Get<BackgroundTaskRunner<ReceiveGameInfoTask, PageChangedTaskCondition<MainPageViewModel>>>();
         runner.Cancel();
         PickerDouble.NextPickedFolder = NewGameFolder();
         Get<FooterComponentViewModel>().AddLocation().GetAwaiter().GetResult();
         WeakReferenceMessenger.Default.Send(new GamesMessage(
             [Game("b open", GameModelType.Room, "dxp2"), Game("a locked", GameModelType.Room, password: true),
-             Game("c other mod", GameModelType.Room, "othermod"), Game("d open", GameModelType.Room)],
+             Game("c other mod", GameModelType.Room, "othermod"), Game("d open", GameModelType.Room), Game("e other version", GameModelType.Room, "DXP2", version: "1.1")],
             [Game("0 started", GameModelType.InProgress, time: 80)]));
-        WaitFor(() => Games.GamesCount == 5);
+        WaitFor(() => Games.GamesCount == 6);
 
         Games.FilterByOpened = true;
-        WaitFor(() => Games.GamesCount == 4);
+        WaitFor(() => Games.GamesCount == 5);
         Games.FilterByMod = true;
-        WaitFor(() => Games.GamesCount == 3 && File.ReadAllText(Config.UiStatePath).Contains("\"ByMod\":true"));
+        WaitFor(() => Games.GamesCount == 4 && File.ReadAllText(Config.UiStatePath).Contains("\"ByMod\":true"));
+        Games.FilterByVersion = true;
+        WaitFor(() => Games.GamesCount == 3);
         ((ITreeDataGridSource)Games.GamesSource).SortBy(Games.GamesSource.Columns[1], ListSortDirection.Ascending);
         Assert.Equal(["b open", "d open", "", "0 started"], Games.GamesSource.Rows.Select(r => ((GameModel)r.Model).GameName));
         ((ITreeDataGridSource)Games.GamesSource).SortBy(Games.GamesSource.Columns[1], ListSortDirection.Descending);
         Assert.Equal(["d open", "b open", "", "0 started"], Games.GamesSource.Rows.Select(r => ((GameModel)r.Model).GameName));
 
-        Games.FilterByMod = false;
+        Games.FilterByVersion = false;
         WaitFor(() => Games.GamesCount == 4);
-        Games.FilterByOpened = false;
+        Games.FilterByMod = false;
         WaitFor(() => Games.GamesCount == 5);
+        Games.FilterByOpened = false;
+        WaitFor(() => Games.GamesCount == 6);
         runner.RunForever(0, 3000);
     }
 

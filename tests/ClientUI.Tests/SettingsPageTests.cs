@@ -104,5 +104,9 @@ public class SettingsPageTests
         Assert.Contains(SoulstormGameExpander.Instance, listening);
         dowSs.DisableFog = dowSs.TurnOnLobbySound = dowSs.ShowMmr = dowSs.ExpandGameOnLoad = true;
         dowSs.RevealRandomRaces = false;
+
+        // The lobby alerts open their sounds from the app's resources (playing them needs the game's window).
+        foreach (var alert in new[] { ConsoleReaderEvent.PlayerJoined, ConsoleReaderEvent.PlayerLeft, ConsoleReaderEvent.GameStarted })
+            SoulstormSoundNotificationsService.Instance.Update(alert);
     }
 }

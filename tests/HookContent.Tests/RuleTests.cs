@@ -82,4 +82,26 @@ public unsafe class RuleTests
 
         Assert.Equal(("Chaos Space Mar", "Random", "Random" + padding), (cut.Text, unpadded.Text, several.Text));
     }
+
+    [Fact]
+    public void TestStatsLuaGivesThePlayersAndTheWinnersTeam_OrMinusOneWithNoWinner()
+    {
+        const string finished = """
+            GSGameStats = {
+                Scenario = "2p_ash_valley",
+                Duration = 733,
+                Players = 3,
+                player_0 = { PName = "Gabriel", PRace = "space_marine_race", PTeam = 1, PFnlState = 5, PHuman = 1, },
+                player_1 = { PName = "Eliphas", PRace = "chaos_marine_race", PTeam = 0, PFnlState = 1, PHuman = 1, },
+                player_2 = { PName = "Isador", PRace = "space_marine_race", PTeam = 1, PFnlState = 5, PHuman = 0, },
+            }
+            """;
+
+        var data = TestStatsLuaReader.Read(finished);
+
+        Assert.Equal([("Gabriel", "space_marine_race", 1), ("Eliphas", "chaos_marine_race", 0), ("Isador", "space_marine_race", 1)],
+            data.Players.Select(p => (p.Nick, p.Race, p.Team)));
+        Assert.Equal(1, data.WinnerTeam);
+        Assert.Equal(-1, TestStatsLuaReader.Read(finished.Replace("PFnlState = 5", "PFnlState = 1")).WinnerTeam);
+    }
 }

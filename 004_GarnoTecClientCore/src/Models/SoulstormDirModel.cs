@@ -47,7 +47,7 @@ public sealed class SoulstormDirModel
     /// <summary>
     /// Patch checks start lazily on first read and are cached until RefreshPatchesState.
     /// </summary>
-    private Task<bool> _isLaaPatched;
+    private Task<bool?> _isLaaPatched;
     private Task<bool?> _isCoreCountLimiterPatched;
 
     /// <summary>
@@ -60,7 +60,7 @@ public sealed class SoulstormDirModel
 
     public GarnotecGameSettings GameSettings { get; private set; }
 
-    public Task<bool> IsLaaPatched => _isLaaPatched ??= Task.Run(() =>
+    public Task<bool?> IsLaaPatched => _isLaaPatched ??= Task.Run(() =>
     {
         var exePath = GetActualExePath(useSteam: false);
         return LaaPatcher.IsLargeAddressAware(exePath);

@@ -22,6 +22,7 @@ public class ModFinder
             {
                 bool playable = false;
                 string uiname = null;
+                string version = "";
                 string filename = Path.GetFileNameWithoutExtension(f).ToLower();
                 var requiredMods = new List<string>();
                 foreach (var l in File.ReadAllLines(f))
@@ -41,6 +42,8 @@ public class ModFinder
                     }
                     if (l.ToLower().StartsWith("requiredmod"))
                         requiredMods.Add(l.Substring(l.IndexOf("=") + 1).Trim());
+                    if (l.ToLower().StartsWith("modversion"))
+                        version = l.Substring(l.IndexOf("=") + 1).Trim();
                     if (l.ToLower().StartsWith("uiname"))
                     {
                         try
@@ -69,7 +72,7 @@ public class ModFinder
 
                 // The file name is lowercased, and it is used as the display name when no uiname
                 // line is found.
-                res.Add(new ModFileModel(filename, uiname ?? filename, "", playable, DateTime.Now) { RequiredMods = string.Join(", ", requiredMods) });
+                res.Add(new ModFileModel(filename, uiname ?? filename, "", playable, DateTime.Now) { Version = version, RequiredMods = string.Join(", ", requiredMods) });
             }
         }
         catch (Exception ex)

@@ -12,6 +12,8 @@ namespace GarnoTec.ClientCore.Services;
 
 public class StatisticsService
 {
+    private const int WatchDelay = 3000;
+
     private readonly AuthorizationService _authorizationService;
     private readonly ServerHttpClient _serverHttpClient;
 
@@ -19,6 +21,38 @@ public class StatisticsService
     {
         _authorizationService = authorizationService;
         _serverHttpClient = serverHttpClient;
+        _ = Task.Run(WatchTestStatsLuaLoop);
+    }
+
+    /// <summary>
+    /// Hands on each match the game writes into a profile's testStats.Lua once its write time moves
+    /// past the last one seen; the file found on the first look is an earlier match.
+    /// </summary>
+    private async Task WatchTestStatsLuaLoop()
+    {
+        DateTime? lastSeen = null;
+        while (true)
+        {
+            try
+            {
+                var latest = GameSearcher.GetLatestTestStatsLua(WatchDelay);
+                var written = latest?.OperationDate ?? DateTime.MinValue;
+                if (lastSeen != null && written > lastSeen)
+                {
+                    // <game folder>/Profiles/<profile>/testStats.Lua
+                    var gameFolder = Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(latest.Path)));
+                    lastSeen = written;
+                    await TryHandleTestStatsLua(TestStatsLuaReader.Read(await File.ReadAllTextAsync(latest.Path)), gameFolder);
+                }
+                lastSeen ??= written;
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Error while watching testStats.Lua");
+            }
+
+            await Task.Delay(WatchDelay);
+        }
     }
 
     /// <summary>

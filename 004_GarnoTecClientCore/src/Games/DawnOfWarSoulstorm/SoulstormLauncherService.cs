@@ -94,10 +94,10 @@ public class SoulstormLauncherService
             // Patching is skipped only when a Steam install is launched through Steam.
             if (!useSteam || !soulstormDir.IsSteam)
             {
-                // A null LaaPatch leaves the LAA state as it is. A null core-count setting falls
-                // back to the config default.
+                // A null LaaPatch leaves the LAA state as it is, and so does a null state (an executable
+                // it can't be told for). A null core-count setting falls back to the config default.
                 if (soulstormDir.GameSettings.SsRunOptions.LaaPatch != null &&
-                    await soulstormDir.IsLaaPatched != soulstormDir.GameSettings.SsRunOptions.LaaPatch.Value)
+                    await soulstormDir.IsLaaPatched is bool laaPatched && laaPatched != soulstormDir.GameSettings.SsRunOptions.LaaPatch.Value)
                 {
                     patchApplied = true;
                     LaaPatcher.SetPatchEnabled(launchPath, soulstormDir.GameSettings.SsRunOptions.LaaPatch.Value);

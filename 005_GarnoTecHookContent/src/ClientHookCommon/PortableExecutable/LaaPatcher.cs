@@ -11,10 +11,20 @@ public static class LaaPatcher
     // Characteristics is the last field of the 20-byte COFF header.
     private const int CharacteristicsOffset = 18;
 
-    public static bool IsLargeAddressAware(string exePath)
+    /// <summary>
+    /// Null for a file that is no PE executable: its state can't be told, and it can't be patched.
+    /// </summary>
+    public static bool? IsLargeAddressAware(string exePath)
     {
         using var stream = File.OpenRead(exePath);
-        return new PEHeaders(stream).CoffHeader.Characteristics.HasFlag(Characteristics.LargeAddressAware);
+        try
+        {
+            return new PEHeaders(stream).CoffHeader.Characteristics.HasFlag(Characteristics.LargeAddressAware);
+        }
+        catch (BadImageFormatException)
+        {
+            return null;
+        }
     }
 
     public static void SetPatchEnabled(string exePath, bool enabled)

@@ -78,7 +78,15 @@ public class SoulstormConsoleReaderService
         ConsoleReaderObserver[] observers;
         lock (_observers)
             observers = _observers.ToArray();
+        // What an observer does with an event stays its own: the others are told, and the line is read once.
         foreach (var observer in observers)
-            observer.Update(consoleEvent);
+            try
+            {
+                observer.Update(consoleEvent);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error in console reader observer {Observer}", observer.GetType().Name);
+            }
     }
 }
