@@ -16,6 +16,7 @@ using GarnoTec.ClientCore.Util;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using Communication.Settings;
+using GarnoTec.HookContent.Services;
 
 namespace GarnoTec.ClientCore;
 

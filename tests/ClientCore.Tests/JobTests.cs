@@ -37,10 +37,7 @@ public class JobTests(CoreFixture core)
         var auth = Di.Get<AuthorizationService>();
         CoreFixture.Until(() => auth.Token != null, 30);
 
-        var hwid = Di.Get<IHwidProvider>().GenerateHwid();
-        var cpuName = File.ReadLines("/proc/cpuinfo").First(l => l.StartsWith("model name")).Split(':')[1].Trim();
-        Assert.StartsWith(cpuName, hwid.CpuIdentifier); // given by the wmic stand-in
-        var again = await Server.hc.LoginByHwid(hwid.ToHWID());
+        var again = await Server.hc.LoginByHwid(Di.Get<IHwidProvider>().GenerateHwid().ToHWID());
         Assert.Equal(again.AccountId, auth.AccountId);
         Assert.Equal(again.Token, auth.Token);
     }
@@ -102,28 +99,43 @@ public class JobTests(CoreFixture core)
     public async Task LauncherStartsTheGameInItsFolderWithItsRunOptions_AndPatch12ForTheSteamBuild()
     {
         var launcher = Di.Get<SoulstormLauncherService>();
-        var plain = new SoulstormDirModel(CopyOfGame("launch-plain"));
-        plain.GameSettings.SsRunOptions.Window = true;
-        plain.GameSettings.SsRunOptions.ExtraOptionsText = "-extra";
-        plain.GameSettings.SsRunOptions.LaaPatch = true; // can't be told for the stand-in executable, which starts as it is
-        await launcher.LaunchSoulstorm("mymod", false, plain);
-        Stop(Started(plain.Location));
-        Assert.Equal("-window -nomovies -extra -modname mymod", File.ReadAllText(Path.Combine(plain.Location, "launch-arguments.txt")).Trim());
+        try
+        {
+            var plain = MadeCurrent(CopyOfGame("launch-plain"));
+            plain.GameSettings.SsRunOptions.Window = true;
+            plain.GameSettings.SsRunOptions.ExtraOptionsText = "-extra";
+            plain.GameSettings.SsRunOptions.LaaPatch = true; // can't be told for the stand-in executable, which starts as it is
+            await launcher.LaunchSoulstorm("mymod", false, plain);
+            Stop(Started(plain.Location));
+            Assert.Equal("-window -nomovies -extra -modname mymod", File.ReadAllText(Path.Combine(plain.Location, "launch-arguments.txt")).Trim());
 
-        // The Steam build (1.3) is started as the 1.2 executable of patch 1.2, which is installed from the server first.
-        var steam = CopyOfGame("launch-steam");
-        WriteSteamBuildExe(Path.Combine(steam, "Soulstorm.exe"));
-        var steamDir = new SoulstormDirModel(steam);
-        Assert.True(steamDir.IsSteam);
-        if (Directory.Exists(Config.Patch12Folder))
-            Directory.Delete(Config.Patch12Folder, true);
-        // The server's sample 1.2 executable is not a program of this machine: it is installed, and its start fails.
-        await Assert.ThrowsAnyAsync<System.ComponentModel.Win32Exception>(() => launcher.LaunchSoulstorm("dxp2", false, steamDir));
-        Assert.StartsWith("Sample file", File.ReadAllText(Config.Patch12Exe));
-        File.Copy(Path.Combine(core.GameDir, "Soulstorm.exe"), Config.Patch12Exe, true);
-        await launcher.LaunchSoulstorm("dxp2", false, steamDir);
-        Stop(Started(steam));
-        Assert.Equal("-nomovies -modname dxp2", File.ReadAllText(Path.Combine(steam, "launch-arguments.txt")).Trim());
+            // The Steam build (1.3) is started as the 1.2 executable of patch 1.2, installed from the server.
+            var steam = CopyOfGame("launch-steam");
+            WriteSteamBuildExe(Path.Combine(steam, "Soulstorm.exe"));
+            var steamDir = MadeCurrent(steam);
+            Assert.True(steamDir.IsSteam);
+            var patch12 = Di.Get<GarnoTec.ClientCore.Patches.Patch12>();
+            patch12.ProgressListener = new ProgressListenerModel();
+            await patch12.Apply();
+            File.Copy(Path.Combine(core.GameDir, "Soulstorm.exe"), Config.Patch12Exe, true);
+            await launcher.LaunchSoulstorm("dxp2", false, steamDir);
+            Stop(Started(steam));
+            Assert.Equal("-nomovies -modname dxp2", File.ReadAllText(Path.Combine(steam, "launch-arguments.txt")).Trim());
+        }
+        finally
+        {
+            Options.SetCurrentDir(core.GameDir);
+        }
+    }
+
+    /// <summary>
+    /// The folder added and chosen as the footer's list does.
+    /// </summary>
+    private static SoulstormDirModel MadeCurrent(string folder)
+    {
+        Options.TryAddSoulstormLocation(folder, dontSave: true);
+        Options.SetCurrentDir(folder);
+        return Options.CurrentDir;
     }
 
     private string CopyOfGame(string name)

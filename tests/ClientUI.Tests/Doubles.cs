@@ -1,9 +1,6 @@
-using Communication.VlanApi;
-using GarnoTec.Api.VLANServer;
 using GarnoTec.Client.UI.Views.Windows.Main.Components;
 using GarnoTec.ClientCore.Interfaces;
 using GarnoTec.ClientCore.Models;
-using System.Threading.Channels;
 
 namespace ClientUI.Tests;
 
@@ -25,21 +22,4 @@ public sealed class PickerDouble(ProgressTasksComponentViewModel progressTasks) 
     public Task<bool> ShowYesNoText(string title, string text) => Task.FromResult(true);
     public Task<string> ShowSoulstormDirPicker(string title) => Task.FromResult(NextPickedFolder);
     public void AttachProgressTask(ProgressTask progressTask) => progressTasks.AttachProgressTask(progressTask);
-}
-
-/// <summary>
-/// The VLAN server's side of the keep-alive: each keep-alive is answered with the same identification.
-/// </summary>
-public sealed class AnsweringVlanDouble : IVlanServerUDPConnection
-{
-    private readonly Channel<object> _answers = Channel.CreateUnbounded<object>();
-
-    public Task SendAsync<T>(T packet)
-    {
-        if (packet is UdpPacketToServerKeepAlive keepAlive)
-            _answers.Writer.TryWrite(new UdpPacketFromServerKeepAlive { Identification = keepAlive.Identification });
-        return Task.CompletedTask;
-    }
-
-    public async Task<object> ReceiveAsync(CancellationToken cancellationToken) => await _answers.Reader.ReadAsync(cancellationToken);
 }

@@ -5,10 +5,9 @@ using Avalonia.Headless.XUnit;
 using Xunit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using CommunityToolkit.Mvvm.Messaging;
 using GarnoTec.Api.VLANServer;
 using GarnoTec.Client.UI.Models;
-using GarnoTec.Client.UI.Models.Messages.ServerStateMessages;
+using GarnoTec.ClientCore.Games.DawnOfWarSoulstorm;
 using GarnoTec.Client.UI.Services.Locale;
 using GarnoTec.Client.UI.Views;
 using GarnoTec.Client.UI.Views.Pages.Main.Components;
@@ -104,13 +103,7 @@ public class ShellTests
         _ = Get<UdpConnectionServiceWorker>().StartAsync(CancellationToken.None);
         WaitFor(() => Footer.IsServerAlive);
 
-        // Sent again until it is the last word: the lobby updater's own player lists come every 3 s.
-        WaitFor(() =>
-        {
-            WeakReferenceMessenger.Default.Send(new PlayersInfoMessage([new PlayerModel(false, "A", 1), new PlayerModel(true, "B", 2)]));
-            Dispatcher.UIThread.RunJobs();
-            return Footer.PlayersCount == 2;
-        });
+        WaitFor(() => Footer.PlayersCount > 0 && Footer.PlayersCount == Get<SoulstormLobbyInfoUpdater>().LatestLobbyInfo?.onlinePlayers.Length);
         Footer.IsPlayersListOpen = !Footer.IsPlayersListOpen;
         Assert.Equal(Footer.IsPlayersListOpen, Get<PlayersListComponentViewModel>().PlayersOpened);
         Assert.Equal(Footer.IsPlayersListOpen, UiState.Load().PlayersOpened);

@@ -5,7 +5,6 @@ using Avalonia.Headless;
 using Xunit;
 using GarnoTec.Client.UI;
 using GarnoTec.Client.UI.Views;
-using GarnoTec.Api.VLANServer;
 using GarnoTec.ClientCore;
 using GarnoTec.ClientCore.Interfaces;
 using GarnoTec.ClientCore.Util;
@@ -54,7 +53,6 @@ public static class TestSetup
         services.AddCoreServices();
         services.AddUiServices();
         services.AddSingleton<IUserCommunicationService, PickerDouble>();
-        services.AddSingleton<IVlanServerUDPConnection, AnsweringVlanDouble>();
         DependencyInjector.Services = services.BuildServiceProvider(true);
         // As CoreBootstrap.Initialize does at the program's start; its background services stay off here.
         Directory.CreateDirectory(Config.GarnoTecFolder);

@@ -7,7 +7,7 @@ namespace GarnoTec.ClientCore.Patches;
 /// Installs its files straight into the game directory from the cache folder. Verify checks the
 /// same directory with the same content.
 /// </summary>
-public class PatchRemoveWeather : PatchBase
+public sealed class PatchRemoveWeather : PatchBase
 {
     private readonly ModContentProvider _modProvider;
     private readonly ModificationVerifier _modVerifier;
@@ -19,8 +19,7 @@ public class PatchRemoveWeather : PatchBase
     public PatchRemoveWeather(ModContentProvider modProvider,
                               ModificationVerifier modVerifier,
                               ModificationInstaller modInstaller,
-                              ModificationUninstaller modUninstaller,
-                              string identifier = "internal_weatherRemover") : base(identifier)
+                              ModificationUninstaller modUninstaller) : base("internal_weatherRemover")
     {
         _modProvider = modProvider;
         _modVerifier = modVerifier;

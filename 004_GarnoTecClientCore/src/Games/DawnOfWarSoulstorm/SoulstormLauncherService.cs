@@ -53,7 +53,7 @@ public class SoulstormLauncherService
         await EnsurePatchesApplied(soulstormDir, launchPath, useSteam);
         await _hookService.StartGame(new System.Diagnostics.ProcessStartInfo(launchPath, runOptions)
         {
-            WorkingDirectory = soulstormDir.Location
+            WorkingDirectory = Options.CurrentDir.Location
         });
     }
 

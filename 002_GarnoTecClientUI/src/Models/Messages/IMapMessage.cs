@@ -1,28 +1,7 @@
 using System.Linq.Expressions;
-using Communication;
-using GarnoTec.Client.UI.Views.Pages;
 using GarnoTec.Client.UI.Views.Pages.Maps.MapItem;
 
 namespace GarnoTec.Client.UI.Models.Messages;
-
-public sealed record PageChangedMessage(PageViewModelBase OldPage, PageViewModelBase NewPage);
-
-/// <summary>
-/// Sent when the current game folder (Options.CurrentDir) changes.
-/// </summary>
-public sealed record PathChangedMessage;
-
-public sealed record PlayersOpenMessage(bool PlayersOpen);
-
-public sealed record ChatMessagesMessage(IReadOnlyList<ServerChatMessage> NewChatMessages);
-
-public sealed record GamesMessage(List<GameModel> OpenedGames, List<GameModel> StartedGames);
-
-public sealed record SearchTextChangedMessage(string[] Words);
-
-public sealed record SearchCheckedMessage(bool IsChecked);
-
-public sealed record AddMapTagMessage(string Tag);
 
 /// <summary>
 /// Messages from the map search panel to the map view; sent with this interface as their type.

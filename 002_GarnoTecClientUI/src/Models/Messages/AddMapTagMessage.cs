@@ -1,0 +1,3 @@
+namespace GarnoTec.Client.UI.Models.Messages;
+
+public sealed record AddMapTagMessage(string Tag);
