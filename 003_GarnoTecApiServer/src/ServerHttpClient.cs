@@ -104,8 +104,8 @@ public class ServerHttpClient : IServerHttpClient
 
     public async Task<byte[]> GetImageBytesById(int id)
     {
-        // The status is never checked, so an error page body comes back as image bytes.
-        var res = await _httpClient.GetAsync($"Storage/ModIcons/{id}.jpg");
+        // An error status throws, so an error page never comes back as image bytes.
+        var res = await _httpClient.GetAsync($"Storage/ModIcons/{id}.jpg").EnsureSuccessStatusCode();
         return await res.Content.ReadAsByteArrayAsync();
     }
 

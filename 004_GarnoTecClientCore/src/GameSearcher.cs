@@ -119,7 +119,7 @@ public class GameSearcher : IProgressTask
             var hashes = new HashSet<string>(releaseHashes12);
             using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 81920))
             {
-                var hash = Convert.ToBase64String(SHA256.Create().ComputeHash(stream));
+                var hash = Convert.ToBase64String(SHA256.HashData(stream));
                 return hashes.Contains(hash);
             }
         }
@@ -165,7 +165,7 @@ public class GameSearcher : IProgressTask
         if (files.Count > 0)
         {
             return files
-                .First(r => r.OperationDate.Ticks == files.Min(x => x.OperationDate.Ticks))
+                .First(r => r.OperationDate.Ticks == files.Max(x => x.OperationDate.Ticks))
                 .Path;
         }
 

@@ -28,6 +28,9 @@ public static class Options
 {
     #region Meta
     private static bool s_versionConfigExists = false;
+    // Set while Load reads the lines; a save asked for meanwhile is done once all are read.
+    private static bool s_loading;
+    private static bool s_saveAfterLoad;
     #endregion
 
     #region SoulstormOptions
@@ -413,6 +416,13 @@ public static class Options
     #region Save/Load
     public static void Save()
     {
+        // Saved now, the file would lose the lines Load has still to read (after a default
+        // location or a migration), so Load saves once it has read them all.
+        if(s_loading)
+        {
+            s_saveAfterLoad = true;
+            return;
+        }
         try
         {
 
@@ -460,7 +470,8 @@ public static class Options
             }
 
             // The whole file is replaced on each save, so any line not written here is gone
-            // afterwards.
+            // afterwards. On the first start Load saves before the app folder is made.
+            Directory.CreateDirectory(Config.GarnoTecFolder);
             File.WriteAllText(Config.OptionsPath, sb.ToString());
         }
         catch(Exception e)
@@ -473,7 +484,10 @@ public static class Options
     {
         try
         {
-            foreach(var line in File.ReadAllLines(Config.OptionsPath))
+            // On the first start there is no file yet; the defaults stand and are saved below.
+            var lines = File.Exists(Config.OptionsPath) ? File.ReadAllLines(Config.OptionsPath) : [];
+            s_loading = true;
+            foreach(var line in lines)
             {
                 try
                 {
@@ -491,6 +505,12 @@ public static class Options
                 {
                     Log.Error(e, "Error while loading options. Broken settings line:{Line}", line);
                 }
+            }
+            s_loading = false;
+            if(s_saveAfterLoad)
+            {
+                s_saveAfterLoad = false;
+                Save();
             }
 
             // If the version key is missing it means that the initial migration did not happen

@@ -178,7 +178,7 @@ public class JobTests(CoreFixture core)
     /// <summary>
     /// A minimal Windows executable (PE32) whose import table names steam_api.dll, as the Steam build's does.
     /// </summary>
-    private static void WriteSteamBuildExe(string path)
+    internal static void WriteSteamBuildExe(string path)
     {
         var pe = new byte[0x400];
         void U16(int at, int value) => BitConverter.GetBytes((ushort)value).CopyTo(pe, at);

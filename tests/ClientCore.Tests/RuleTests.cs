@@ -1,5 +1,7 @@
 using System.IO.Compression;
 using Communication;
+using Communication.Enums;
+using GarnoTec.Client.ClientHookCommon.PortableExecutable;
 using GarnoTec.ClientCore;
 using GarnoTec.ClientCore.Games.DawnOfWarSoulstorm.ConsoleReader;
 using GarnoTec.ClientCore.Models;
@@ -46,11 +48,45 @@ public class RuleTests(CoreFixture core)
         await Di.Get<ModificationInstaller>().InstallAsync(content, cache, dir);
         Assert.True(await Valid());
 
-        // An archive that unpacks to other data is refused.
+        // An archive that unpacks to other data is refused and dropped, so the next install downloads it again.
         File.Delete(installed);
         await using (var gz = new GZipStream(File.Create(archive), CompressionLevel.Fastest))
             gz.Write("other data"u8);
         await Assert.ThrowsAsync<InvalidDataException>(() => Di.Get<ModificationInstaller>().InstallAsync(content, cache, dir));
+        Assert.False(File.Exists(archive));
+        await Di.Get<ModificationInstaller>().InstallAsync(content, cache, dir);
+        Assert.True(await Valid());
+
+        // A file that can't be checked fails the install, rather than the install ending without it.
+        await using (File.Open(installed, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            await Assert.ThrowsAnyAsync<IOException>(() => Di.Get<ModificationInstaller>().InstallAsync(content, cache, dir));
+
+        // Files whose description lists no chunk hashes are downloaded too.
+        File.Delete(installed);
+        File.Delete(archive);
+        var noChunks = new ModContent { Files = content.Files.ToDictionary(f => f.Key, f => new ModContent.FileDescription(f.Value.FullFileHash, [], f.Value.DeleteOnUninstall)) };
+        await Di.Get<ModificationInstaller>().InstallAsync(noChunks, cache, dir);
+        Assert.True(await Valid());
+    }
+
+    [Fact]
+    public void CleanerKeepsTheFilesListedByTheirPathInAModsFolder_AndDeletesTheRest()
+    {
+        var dir = Path.Combine(core.Root, "rule-clean");
+        var listed = Path.Combine(dir, "mod", "a.txt");
+        var stray = Path.Combine(dir, "mod", "stray.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(listed)!);
+        File.WriteAllText(listed, "a");
+        File.WriteAllText(stray, "b");
+        var content = new ModContent
+        {
+            Files = { [Path.Combine("mod", "a.txt")] = new(new byte[32], [], false) },
+            Folders = { ["mod"] = FolderType.ModExclusive }
+        };
+
+        Di.Get<ModificationCleaner>().CleanExtraFiles(content, dir);
+        Assert.True(File.Exists(listed));
+        Assert.False(File.Exists(stray));
     }
 
     [Fact]
@@ -60,13 +96,38 @@ public class RuleTests(CoreFixture core)
         Assert.Contains($"lowperformance={Options.LowPerformance}", File.ReadAllText(Config.OptionsPath));
 
         var hash = Id32.FromBytes(Enumerable.Range(0, 32).Select(i => (byte)i).ToArray());
-        File.AppendAllText(Config.OptionsPath, $"no separator here\nExpandGameOnLoad=False\nmodcontent=77|{hash}\n");
+        File.AppendAllText(Config.OptionsPath, $"no separator here\nExpandGameOnLoad=False\nversion=2.8.0\nmodcontent=77|{hash}\n");
         Options.Load();
 
         Assert.False(Options.ExpandGameOnLoad);
         Assert.Equal(hash, Options.ModContents[77]);
         Assert.Equal(core.GameDir, Options.CurrentDir.Location);
+        // The default location and the migration save only once every line is read, so none is lost.
+        Assert.Contains($"modcontent=77|{hash}", File.ReadAllText(Config.OptionsPath));
         Options.ExpandGameOnLoad = true;
+
+        // With no file yet (a first start), a known folder still becomes the current one.
+        Options.CurrentDir = null;
+        File.Delete(Config.OptionsPath);
+        Options.Load();
+        Assert.NotNull(Options.CurrentDir);
+        Options.SetCurrentDir(core.GameDir);
+    }
+
+    [Fact]
+    public async Task ASteamBuildsPatchStateIsReadFromThePatch12ExecutableItStartsAs_AlsoAfterPatching()
+    {
+        var steam = Directory.CreateDirectory(Path.Combine(core.Root, "rule-steam")).FullName;
+        JobTests.WriteSteamBuildExe(Path.Combine(steam, "Soulstorm.exe"));
+        Directory.CreateDirectory(Config.Patch12Folder);
+        JobTests.WriteSteamBuildExe(Config.Patch12Exe);
+        var dir = new SoulstormDirModel(steam);
+        Assert.False(await dir.IsLaaPatched);
+
+        // As the launcher patches the executable it starts, and then refreshes the state.
+        LaaPatcher.SetPatchEnabled(Config.Patch12Exe, true);
+        dir.RefreshPatchesState();
+        Assert.True(await dir.IsLaaPatched);
     }
 
     [Fact]

@@ -74,11 +74,11 @@ public class GameModel : ObservableObject, IEquatable<GameModel>, IComparable<Ga
 	    if (compareResult != 0)
 		    return compareResult;
 
-	    if (a.GameTime is not null)
+	    if (a.GameTime is not null || b.GameTime is not null)
 	    {
-		    // Masking clears the sign bit, so negative times are compared by their low 31 bits.
-		    var time1 = a.GameTime.Value & int.MaxValue;
-		    return time1.CompareTo(b.GameTime!.Value & int.MaxValue);
+		    // Masking clears the sign bit, so negative times are compared by their low 31 bits. A
+		    // model without a time goes before one with a time, whichever is compared first.
+		    return Nullable.Compare(a.GameTime & int.MaxValue, b.GameTime & int.MaxValue);
 	    }
 
 	    return a.GameProcessStatus.Value.CompareTo(b.GameProcessStatus.Value);

@@ -18,7 +18,9 @@ public class FilterBase<T> : ISearchQuery<T>
     {
         set
         {
-            MemberExpression body = (MemberExpression)value.Body;
+            // A value-type member comes boxed (x => (IComparable)x.Count), so the member is
+            // the operand of that conversion.
+            MemberExpression body = (MemberExpression)(value.Body is UnaryExpression boxed ? boxed.Operand : value.Body);
             // Only the member name is kept, so x => x.Name stores "Name".
             SortField = body.Member.Name;
         }

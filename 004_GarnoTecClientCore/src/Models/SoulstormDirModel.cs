@@ -77,12 +77,13 @@ public sealed class SoulstormDirModel
     public bool Is12 => GameVersion is SoulstormVersion._1_2;
 
     /// <summary>
-    /// Replaces the cached checks so the next read inspects the executable again.
+    /// Replaces the cached checks so the next read inspects the executable again (the same one the
+    /// lazy getters read).
     /// </summary>
     public void RefreshPatchesState()
     {
-        _isLaaPatched = Task.Run(() => LaaPatcher.IsLargeAddressAware(Path.Combine(Location, "Soulstorm.exe")));
-        _isCoreCountLimiterPatched = Task.Run(() => CoreCountLimitPatcher.CoreCountLimited(Path.Combine(Location, "Soulstorm.exe")));
+        _isLaaPatched = Task.Run(() => LaaPatcher.IsLargeAddressAware(GetActualExePath(useSteam: false)));
+        _isCoreCountLimiterPatched = Task.Run(() => CoreCountLimitPatcher.CoreCountLimited(GetActualExePath(useSteam: false)));
     }
 
     /// <summary>

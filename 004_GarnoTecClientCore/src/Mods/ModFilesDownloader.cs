@@ -84,7 +84,7 @@ internal class ModFilesDownloader : PipelineProcessor<KeyValuePair<string, ModCo
 
     private void GetMultipleFiles(List<KeyValuePair<string, ModContent.FileDescription>> files, List<string> filenames, byte[] buffer)
     {
-        WebException lastEx = null;
+        Exception lastEx = null;
         // The request lists full-file hashes. The response must return the files in this same
         // order, each preceded by an Int64 length.
         byte[] requestBody = Serializer.Serialize(files.Select(x => (byte[])x.Value.FullFileHash).ToArray());
@@ -105,7 +105,7 @@ internal class ModFilesDownloader : PipelineProcessor<KeyValuePair<string, ModCo
                     using var locFile = new FileStream(archPath + "\\" + filePath, FileMode.OpenOrCreate,
                                     FileAccess.Write, FileShare.None, (int)Math.Min(fileSize == 0 ? 1 : fileSize, megabit / 4));
                     long downloadedFile = 0;
-                    while (downloadedFile < fileSize) //If archive corrupted we cycle forever =C
+                    while (downloadedFile < fileSize)
                     {
                         int read = (int)Math.Min(fileSize - downloadedFile, megabit / 4);
                         read = content.Read(buffer, 0, read);
@@ -116,7 +116,8 @@ internal class ModFilesDownloader : PipelineProcessor<KeyValuePair<string, ModCo
                         }
                         else
                         {
-                            Thread.Yield();
+                            // The reply ended before the announced length: the attempt fails.
+                            throw new EndOfStreamException();
                         }
 
                         downloadedFile += read;
@@ -127,10 +128,13 @@ internal class ModFilesDownloader : PipelineProcessor<KeyValuePair<string, ModCo
 
                 return;
             }
-            catch (AggregateException aex) when (aex.InnerException is WebException ex)
+            catch (Exception ex) when (ex is WebException or IOException)
             {
                 lastEx = ex;
                 Log.Error(ex, "Error while downloading mod files");
+                // A file cut short would count as downloaded next time, so the batch's files go.
+                foreach (var filePath in filenames)
+                    File.Delete(archPath + "\\" + filePath);
             }
 
         }
@@ -143,7 +147,7 @@ internal class ModFilesDownloader : PipelineProcessor<KeyValuePair<string, ModCo
         request.Method = method;
         if (requestBody != null)
         {
-            var requestStream = request.GetRequestStream();
+            using var requestStream = request.GetRequestStream();
             requestStream.Write(requestBody, 0, requestBody.Length);
             requestStream.Flush();
         }

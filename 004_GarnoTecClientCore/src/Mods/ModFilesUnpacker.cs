@@ -31,7 +31,7 @@ internal class ModFilesUnpacker : PipelineProcessor<KeyValuePair<string, ModCont
     protected override void RunInternal()
     {
         InvalidDataException lastEx = null;
-        var sha = SHA256.Create();
+        using var sha = SHA256.Create();
         foreach (var file in inputData.GetConsumingEnumerable())
         {
             Interlocked.Increment(ref curCount);

@@ -31,7 +31,7 @@ public class ModInstaller : IModInstaller
   public ModInstaller(string path, Communication.ModContent content, string archPath)
   {
     this.content = content;
-    this.path = Path.IsPathRooted(path) ? path : Path.GetFullPath(path);
+    path = Path.IsPathRooted(path) ? path : Path.GetFullPath(path);
     this.path = path;
     this.archPath = archPath;
     // The stages are built back to front because each one is handed the next stage it feeds.

@@ -32,9 +32,8 @@ namespace GarnoTec.ClientCore.Mods
                     // Папки, присутствующие в папке, но не присутствующие в файле - удаляются.
                     foreach (var dir in Directory.EnumerateDirectories(absoluteFolderPath, "*", SearchOption.AllDirectories))
                     {
-                        // Folders is keyed by the parent path of each directory, as returned by
-                        // enumeration.
-                        if (!modContent.Folders.ContainsKey(Path.GetDirectoryName(dir)))
+                        // Folders is keyed by each directory's path relative to the install folder.
+                        if (!modContent.Folders.ContainsKey(Path.GetRelativePath(installDir, dir)))
                         {
                             Directory.Delete(dir, true);
                             Log.Information("Deleted extra dir {Dir}", dir);
@@ -44,9 +43,8 @@ namespace GarnoTec.ClientCore.Mods
                     // Файлы, присутствующие в папке, но не присутствующие в файле - удаляются.
                     foreach (var file in Directory.EnumerateFiles(absoluteFolderPath, "*", SearchOption.AllDirectories))
                     {
-                        // Files are matched by bare file name, so the same name in any folder
-                        // keeps the file.
-                        if (!modContent.Files.ContainsKey(Path.GetFileName(file)))
+                        // Files are keyed by their path relative to the install folder.
+                        if (!modContent.Files.ContainsKey(Path.GetRelativePath(installDir, file)))
                         {
                             File.Delete(file);
                             Log.Information("Deleted extra file {File}", file);

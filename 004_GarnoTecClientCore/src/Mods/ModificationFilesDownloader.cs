@@ -109,9 +109,9 @@ public class ModificationFilesDownloader : IProgressReporter
             }
         }
 
-        // Zero means every remaining file was either cached or already flushed, so no empty
-        // request is sent.
-        if (memUsageEst == 0)
+        // An empty buffer means every remaining file was either cached or already flushed, so no
+        // empty request is sent. (Files without chunk hashes add nothing to the estimate.)
+        if (filesBuffer.Count == 0)
             yield break;
 
         await DownloadFilesFromServer(
@@ -172,8 +172,8 @@ public class ModificationFilesDownloader : IProgressReporter
                         
                         int r = 0, b;
                         long bytesWritten = 0;
-                        // The loop exits only once fileLen bytes are counted; a read returning 0
-                        // adds nothing and the loop reads again.
+                        // The loop exits once fileLen bytes are counted; a read returning 0 means
+                        // the reply ended early, and the attempt fails.
                         while (bytesWritten < fileLen)
                         {
                             b = (int)Math.Min(fileLen - bytesWritten, buffer.Length);
@@ -185,7 +185,8 @@ public class ModificationFilesDownloader : IProgressReporter
 
                                 _downloadedBytes += r;
                             }
-                                
+                            else
+                                throw new EndOfStreamException();
 
                             bytesWritten += r;
                         }
@@ -223,6 +224,10 @@ public class ModificationFilesDownloader : IProgressReporter
                 Log.Error(ex, "Error while downloading mod files");
             }
         }
+
+        // An archive cut short would count as cached next time, so the batch's archives go.
+        foreach (var p in archivePaths.Where(File.Exists))
+            File.Delete(p);
 
         if (retry >= 5)
             throw new Exception("retries count exceeded");

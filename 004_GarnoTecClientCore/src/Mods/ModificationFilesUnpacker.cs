@@ -74,6 +74,10 @@ public class ModificationFilesUnpacker : IProgressReporter
 
             if (exception is not null)
             {
+                // The bad archive goes now, since the throw skips the caller's deleting of the
+                // returned paths; the next install downloads it again.
+                await archiveStream.DisposeAsync();
+                File.Delete(archivePath);
                 throw exception;
             }
         }

@@ -36,11 +36,16 @@ public class ModificationValidator : IProgressReporter
                 await Parallel.ForEachAsync(modContent.Files,
                     async (file, _) => await ValidateFile(file, installDir, checkHash, deleteInvalid, writer));
             }
+            catch (Exception ex)
+            {
+                // A file check that throws fails the caller's await foreach, rather than leaving
+                // it with part of the list.
+                writer.TryComplete(ex);
+            }
             finally
             {
-                // Completing in finally lets the caller's await foreach end even when a file check
-                // throws.
-                writer.Complete();
+                // Completing in finally lets the caller's await foreach end in any case.
+                writer.TryComplete();
             }
         });
 
@@ -72,7 +77,6 @@ public class ModificationValidator : IProgressReporter
                 var expectedHash = Id32.FromBytes(file.Value.FullFileHash);
                 if (fileHash == expectedHash)
                 {
-                    ProgressListener?.Report(null, null, null, progressIncrease: stream.Length);
                     valid = 1;
                 }
                 else
@@ -99,8 +103,9 @@ public class ModificationValidator : IProgressReporter
         else
         {
             // Runs in parallel for every file that exists but gets no hash check, so the shared
-            // counter has to be decremented atomically.
+            // counter has to be decremented atomically. Such a file counts as valid and stays.
             _ = Interlocked.Decrement(ref _context.FilesToDownload);
+            return;
         }
 
         // delete file if marked as invalid from above

@@ -33,13 +33,14 @@ public class SystemManagementHwidProvider : IHwidProvider
     private string GetCpuIdentifier()
     {
         _objectSearcher!.Query = new ObjectQuery("SELECT Caption, MaxClockSpeed, Name, ProcessorId, Revision, UniqueId FROM Win32_Processor");
-        ManagementObjectCollection queryCollection = _objectSearcher.Get();
+        using ManagementObjectCollection queryCollection = _objectSearcher.Get();
 
         StringBuilder stringBuilder = new();
         // Properties are appended in a fixed order that differs from the SELECT order. Changing
         // the order changes the identifier. All processors are joined with no separator.
         foreach (ManagementBaseObject managementObject in queryCollection)
         {
+            using var disposedAfterRead = managementObject;
             try { stringBuilder.Append(managementObject["Name"]?.ToString() ?? ""); } catch { }
             try { stringBuilder.Append(managementObject["ProcessorId"]?.ToString() ?? ""); } catch { }
             try { stringBuilder.Append(managementObject["UniqueId"]?.ToString() ?? ""); } catch { }
@@ -53,11 +54,12 @@ public class SystemManagementHwidProvider : IHwidProvider
     private string GetSystemProductIdentifier()
     {
         _objectSearcher!.Query = new ObjectQuery("SELECT IdentifyingNumber, Name, UUID, Vendor FROM Win32_ComputerSystemProduct");
-        ManagementObjectCollection queryCollection = _objectSearcher.Get();
+        using ManagementObjectCollection queryCollection = _objectSearcher.Get();
 
         StringBuilder stringBuilder = new();
         foreach (ManagementBaseObject managementObject in queryCollection)
         {
+            using var disposedAfterRead = managementObject;
             try { stringBuilder.Append(managementObject["Name"]?.ToString() ?? ""); } catch { }
             try { stringBuilder.Append(managementObject["UUID"]?.ToString() ?? ""); } catch { }
             try { stringBuilder.Append(managementObject["Vendor"]?.ToString() ?? ""); } catch { }
@@ -69,13 +71,14 @@ public class SystemManagementHwidProvider : IHwidProvider
     private string[] GetHddIdentifier()
     {
         _objectSearcher!.Query = new ObjectQuery("SELECT Caption, FirmwareRevision, Model, SerialNumber, Signature, Size FROM Win32_DiskDrive");
-        ManagementObjectCollection queryCollection = _objectSearcher.Get();
+        using ManagementObjectCollection queryCollection = _objectSearcher.Get();
 
         var result = new List<string>();
         // One string per disk, in the order WMI returns them, so the array length equals the disk
         // count.
         foreach (ManagementBaseObject managementObject in queryCollection)
         {
+            using var disposedAfterRead = managementObject;
             StringBuilder stringBuilder = new();
             try { stringBuilder.Append(managementObject["Model"]?.ToString() ?? ""); } catch { }
             try { stringBuilder.Append(managementObject["SerialNumber"]?.ToString() ?? ""); } catch { }
@@ -90,11 +93,12 @@ public class SystemManagementHwidProvider : IHwidProvider
     private string GetBiosIdentifier()
     {
         _objectSearcher!.Query = new ObjectQuery("SELECT BiosCharacteristics, Caption, IdentificationCode, ReleaseDate, SerialNumber, SMBIOSBIOSVersion, Version FROM Win32_BIOS");
-        ManagementObjectCollection queryCollection = _objectSearcher.Get();
+        using ManagementObjectCollection queryCollection = _objectSearcher.Get();
 
         StringBuilder stringBuilder = new();
         foreach (ManagementBaseObject managementObject in queryCollection)
         {
+            using var disposedAfterRead = managementObject;
             // BiosCharacteristics is read as a ushort array and each value is appended in decimal
             // with no separator: {4, 7} gives "47". A null or differently typed value throws
             // inside the try and skips only this part.

@@ -29,12 +29,13 @@ public class WmicConsoleHwidProvider : IHwidProvider
     /// </summary>
     private Dictionary<string, string>[] RunAndParseWmic(string wmiClass, params string[] columns)
     {
-        var sResult = Process.Start(new ProcessStartInfo
+        using var wmic = Process.Start(new ProcessStartInfo
         {
             FileName = "wmic",
             Arguments = $"path {wmiClass} get {string.Join(",", columns)} /format:csv",
             RedirectStandardOutput = true,
-        }).StandardOutput.ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        });
+        var sResult = wmic.StandardOutput.ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
         var columnHeaders = sResult[0].Split(',');
         // A requested column absent from the header maps to -1, and the record lookup for it then

@@ -79,8 +79,9 @@ public sealed class LocalizedText : ObservableObject, IEquatable<LocalizedText>,
 				return _value = Key;
 		}
 		
-		if (_args.Length == 0)
-			return _value = _rawText!;
+		// A key without a resource shows the key itself, also once format arguments are set.
+		if (_args.Length == 0 || _rawText is null)
+			return _value = _rawText ?? Key;
 
 		_value = string.Format(_rawText!, _args);
 		_argsChanged = false;

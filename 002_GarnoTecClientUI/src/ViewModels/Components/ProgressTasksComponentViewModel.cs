@@ -1,4 +1,5 @@
 using Avalonia.Collections;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using GarnoTec.Client.UI.Models;
 using GarnoTec.Client.UI.ViewModels.Items.Tasks;
@@ -40,15 +41,16 @@ public sealed partial class ProgressTasksComponentViewModel : ComponentViewModel
         {
             InfoTasks.Insert(posForInfoTask, taskVm);
         }
-        // The task removes its own item when it ends.
-        taskVm.Start(() => InfoTasks.Remove(taskVm));
+        // The task removes its own item when it ends; it ends on its own thread, and the list is
+        // bound, so the removal is posted to the UI thread.
+        taskVm.Start(() => Dispatcher.UIThread.Post(() => InfoTasks.Remove(taskVm)));
     }
 
     public void AttachProgressTask(ProgressTask progressTask)
     {
         ProgressTaskItemViewModel taskVm = new(progressTask);
         ProgressTasks.Add(taskVm);
-        taskVm.StartAndListen(() => ProgressTasks.Remove(taskVm));
+        taskVm.StartAndListen(() => Dispatcher.UIThread.Post(() => ProgressTasks.Remove(taskVm)));
     }
 
     private void SetTasksCountListeners()

@@ -172,7 +172,8 @@ public class SoulstormLobbyInfoUpdater : BasicLobby<OnlineState>, IDisposable {
             var maps = await _mapsRepository.GetMaps("default-map");
             foreach (var map in maps) {
                 var mapSize = map.Mod.PackedSize + map.Mod.UnpackedSize;
-                if (!DriveInfoHelper.DriveHasEnoughSpace('C', mapSize)) {
+                // The archive goes to the cache's drive and the map to the game folder's drive.
+                if (!DriveInfoHelper.RequireFreeSpace((Config.CacheFolder[0], map.Mod.PackedSize), (Options.CurrentDir.Location[0], map.Mod.UnpackedSize))) {
                     var needF = CoreExtensions.BytesLengthToString(mapSize);
                     Log.Warning(
                         $"Not enough space to update {map.Mod.ModName}. Needed at least {needF}");

@@ -23,7 +23,6 @@ public class SoulstormProcessCacheStorageService : IDisposable {
                 return;
             }
             soulstormProcess.Refresh();
-            _lastProcessId = soulstormProcess.Id;
 
             // Cleanup previous opened handle.
             if (OpenProcessHandle != 0) {
@@ -33,6 +32,8 @@ public class SoulstormProcessCacheStorageService : IDisposable {
             FogDisabled = default;
 
             UpdateAllFields(soulstormProcess);
+            // Set last, so the check outside the lock never takes the old fields for the new process.
+            _lastProcessId = soulstormProcess.Id;
         }
     }
     public bool AllFieldsProperlyInitialized() => SoulstormExeBaseAddr != 0 &&

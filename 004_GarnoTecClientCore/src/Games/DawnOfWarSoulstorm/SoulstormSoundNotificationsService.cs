@@ -20,12 +20,17 @@ public class SoulstormSoundNotificationsService : ConsoleReaderObserver {
     private void PlaySound(Stream oggStream) {
         var soulstormProcess = _processQueryCacheService.GetProcesses("Soulstorm", 15000).FirstOrDefault();
         if (soulstormProcess == null ||
-            !Externs.IsIconic(soulstormProcess.MainWindowHandle) && soulstormProcess.MainWindowTitle.ToLower().Contains("soulstorm"))
+            !Externs.IsIconic(soulstormProcess.MainWindowHandle) && soulstormProcess.MainWindowTitle.ToLower().Contains("soulstorm")) {
+            oggStream.Dispose();
             return;
+        }
 
         Task.Run(async () => {
+            // The wave reader does not close the stream it is given, so both streams are closed here.
+            using (oggStream)
+            using (var wavStream = new OggDecodeStream(oggStream))
             using (var waveOut = new WaveOutEvent())
-            using (var wavReader = new WaveFileReader(new OggDecodeStream(oggStream))) {
+            using (var wavReader = new WaveFileReader(wavStream)) {
                 waveOut.Init(wavReader);
                 waveOut.Play();
 

@@ -29,6 +29,11 @@ public class CancellableItemSearcher<T, TQuery> where T : ISearchable<TQuery>
     public Task<List<T>> Search(IEnumerable<T> items, TQuery query) => _searcher.Search(items, query, _tokenManager.Reset());
 
     /// <summary>
+    /// Cancels the search still running or waiting; its SearchDelayed gives null.
+    /// </summary>
+    public void Cancel() => _tokenManager.CancelAndDispose();
+
+    /// <summary>
     /// Waits the delay first, so quick typing runs one search; null when a newer call replaced this one.
     /// </summary>
     public async Task<List<T>?> SearchDelayed(IEnumerable<T> items, TQuery query, TimeSpan delay)

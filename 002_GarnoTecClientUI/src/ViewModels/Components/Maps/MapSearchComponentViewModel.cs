@@ -32,7 +32,10 @@ public sealed partial class MapSearchComponentViewModel : ComponentViewModelBase
     /// </summary>
     [RelayCommand(CanExecute = nameof(CanSearch))]
     public void Search()
-        => Send(new IMapMessage.SearchQuery
+    {
+        // ResetFilters turns searching off while it clears the fields, and sends one Reset instead.
+        if (!_canSearch) return;
+        Send(new IMapMessage.SearchQuery
         {
             QueryWords = SearchQuery.Trim().Split(),
             PlayersCount = PlayersCountIndex == -1 ? null : (PlayersCountIndex + 2).ToString(),
@@ -40,6 +43,7 @@ public sealed partial class MapSearchComponentViewModel : ComponentViewModelBase
             SortFieldExpression = s_sortParams[SortParamIndex],
             IsDesc = SortIsDescending
         });
+    }
 
     public void ResetFilters()
     {
@@ -73,7 +77,7 @@ public sealed partial class MapSearchComponentViewModel : ComponentViewModelBase
     [ObservableProperty] private bool _sortIsDescending;
 
     /// <summary>
-    /// Every property change runs a search at once, with no debounce.
+    /// Every property change runs a search at once, with no debounce, unless ResetFilters runs.
     /// </summary>
     partial void OnSearchQueryChanged(string value) => Search();
     partial void OnMapSizeIndexChanged(int value) => Search();

@@ -56,10 +56,10 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
     }
 
     /// <summary>
-    /// A first verification blocks later ones. Actions also need a finished first verification and
-    /// no running action.
+    /// A first verification or a running action blocks later ones (the action verifies when it
+    /// ends). Actions also need a finished first verification and no running action.
     /// </summary>
-    private bool CanVerifyMaps => CanFunction && FirstVerifyInProgress == false;
+    private bool CanVerifyMaps => CanFunction && FirstVerifyInProgress == false && !ActionInProgress;
     private bool CanMakeAction => CanFunction && FirstVerified && !FirstVerifyInProgress && !ActionInProgress;
     private bool CanFunction => Options.CurrentDir is not null && BaseMaps is not null;
 
@@ -76,8 +76,8 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
                 BaseMaps = allMaps.Select(mapDesc => new MapItemViewModel(mapDesc)).ToList();
 
                 // The full list is shown before verification, so maps appear while their states
-                // are still being checked.
-                ResetMaps();
+                // are still being checked. Maps is bound, so it is set on the UI thread.
+                await Dispatcher.UIThread.InvokeAsync(ResetMaps);
 
                 await Task.WhenAll(FirstVerifyMaps(), LoadMapImages());
 

@@ -14,9 +14,9 @@ public class ChatComponent : UserControl
         InitializeComponent();
 
         var isScrollAtEnd = true;
-        // At bottom when offset plus viewport equals extent, e.g. 300 - 500 + 200 = 0.
+        // At bottom when offset plus viewport reaches extent within a pixel, e.g. 300 - 500 + 200 = 0.
         ChatScrollViewer.ScrollChanged += (_, _) => isScrollAtEnd =
-            ChatScrollViewer.Offset.Y - ChatScrollViewer.Extent.Height + ChatScrollViewer.Viewport.Height == 0;
+            ChatScrollViewer.Offset.Y - ChatScrollViewer.Extent.Height + ChatScrollViewer.Viewport.Height > -1;
 
         ChatControl.Items.CollectionChanged += (_, args) =>
         {

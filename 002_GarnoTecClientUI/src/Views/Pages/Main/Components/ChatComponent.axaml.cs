@@ -39,8 +39,8 @@ public partial class ChatComponent : UserControl
 
     private void ScrollViewerOnScrollChanged(object? sender, ScrollChangedEventArgs args)
     {
-        // Counts as at the end only when the remaining distance is exactly zero.
-        s_isScrollAtEnd = ChatScrollViewer.Extent.Height - ChatScrollViewer.Viewport.Height - ChatScrollViewer.Offset.Y == 0;
+        // Counts as at the end when less than a pixel remains (scaling leaves fractions).
+        s_isScrollAtEnd = ChatScrollViewer.Extent.Height - ChatScrollViewer.Viewport.Height - ChatScrollViewer.Offset.Y < 1;
     }
 
     private void ItemsOnCollectionChanged(object? sender, NotifyCollectionChangedEventArgs args)

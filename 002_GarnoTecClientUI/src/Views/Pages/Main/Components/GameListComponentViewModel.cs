@@ -35,6 +35,7 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
         private List<GameModel> _openedGames = [];
         private List<GameModel> _startedGames = [];
         private List<GameModel> _currentGames = [];
+        private int _processRun;
 
         [ObservableProperty]
         private LocalizedText _openedGamesCountText;
@@ -127,7 +128,8 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
         public void ProcessGamesAndSet(bool saveOptions = false)
         {
             // Processing runs on the thread pool and returns at once. Failures are logged and
-            // never reach the caller.
+            // never reach the caller. Only the latest run sets the grid, whichever finishes last.
+            var run = Interlocked.Increment(ref _processRun);
             Task.Run(
                 async () =>
                 {
@@ -151,7 +153,8 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
 
                         // The grid's items may only be replaced on the UI thread.
                         var count = openedGames.Count + startedGames.Count;
-                        Dispatcher.UIThread.Invoke(() => { GamesSource.Items = _currentGames; GamesCount = count; });
+                        var games = _currentGames;
+                        Dispatcher.UIThread.Invoke(() => { if (run == _processRun) { GamesSource.Items = games; GamesCount = count; } });
 
                         // Options are saved only when a filter toggle started the run.
                         if (saveOptions)
@@ -282,14 +285,14 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
         }
 
         /// <summary>
-        /// Mods from every location are merged by file name. Keys ignore case, and the version
-        /// arrays can hold repeats.
+        /// Mods from every location are merged by file name, ignoring case as the keys do, and the
+        /// version arrays can hold repeats.
         /// </summary>
         private static Dictionary<string, string[]> RescanAvailableMods()
         {
             return Options.SoulstormLocations
                 .SelectMany(x => x.Value.Mods)
-                .GroupBy(x => x.Value.FileName)
+                .GroupBy(x => x.Value.FileName, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(x => x.Key,
                     x => x.Select(m => m.Value.Version).ToArray(), StringComparer.OrdinalIgnoreCase);
         }

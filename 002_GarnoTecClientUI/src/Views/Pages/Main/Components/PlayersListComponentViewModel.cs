@@ -42,6 +42,7 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
         public FlatTreeDataGridSource<PlayerModel> PlayersSource { get; private set; }
 
         private PlayerModel[] _players = [];
+        private int _processRun;
 
 
         public PlayersListComponentViewModel(LocaleManager localeManager, IResourceService res)
@@ -140,7 +141,9 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
         public void ProcessPlayersAndSet()
         {
             // Filtering and sorting run on the thread pool so the UI thread stays free. Each
-            // incoming message starts its own run over the current _players and _searchQuery.
+            // incoming message starts its own run over the current _players and _searchQuery, and
+            // only the latest run sets the grid, whichever finishes last.
+            var run = Interlocked.Increment(ref _processRun);
             Task.Run(async () =>
             {
                 try
@@ -154,7 +157,7 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
 
                     // Items is bound to the grid, so it is only replaced on the UI thread. Each
                     // run swaps in a whole new array.
-                    Dispatcher.UIThread.Invoke(() => { PlayersSource.Items = players; });
+                    Dispatcher.UIThread.Invoke(() => { if (run == _processRun) PlayersSource.Items = players; });
                 }
                 catch (Exception e)
                 {

@@ -43,7 +43,8 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
 
     private readonly CancellationTokenManager _mapsVerifyTokenManager = new();
     private readonly CancellationTokenManager _mapsActionTokenManager = new();
-    private bool CanVerifyMaps => CanFunction && !FirstVerifyInProgress;
+    // A running install or removal verifies when it ends; a verify meanwhile would overwrite its states.
+    private bool CanVerifyMaps => CanFunction && !FirstVerifyInProgress && !ActionInProgress;
     private bool CanMakeAction => CanFunction && FirstVerified && !FirstVerifyInProgress && !ActionInProgress;
     private bool CanFunction => Options.CurrentDir != null && BaseMaps != null;
 
@@ -71,7 +72,8 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
                 var maps = await _mapsRepository.GetMaps(Array.Empty<string>());
                 BaseMaps = maps.Select(mapDesc => new MapItemViewModel(mapDesc)).ToList();
 
-                ResetMaps();
+                // Maps is bound, so it is set on the UI thread.
+                await Dispatcher.UIThread.InvokeAsync(ResetMaps);
 
                 // Map messages are registered only after the first verify and all image loads
                 // finish, so search, reset, install and uninstall requests sent before then are
@@ -207,6 +209,8 @@ public sealed partial class MapViewComponentViewModel : PageComponentViewModelBa
                 SearchMaps(query);
                 break;
             case IMapMessage.Reset reset:
+                // A search still waiting for its delay would replace the reset list afterwards.
+                _mapsSearcher.Cancel();
                 ResetMaps();
                 break;
             case IMapMessage.InstallAllMaps installAllMaps:

@@ -10,12 +10,14 @@ public static class ImageConverter
 {
     public static readonly FuncValueConverter<AppLanguages, Bitmap?> ToFlagFromLanguage = new(lang =>
     {
-        // Each conversion opens a new bitmap; the file must exist under Assets/Images.
-        return new Bitmap(AssetLoader.Open(new Uri(
+        // Each conversion opens a new bitmap; the file must exist under Assets/Images. The bitmap
+        // is read whole, so its asset stream is closed afterwards.
+        using var stream = AssetLoader.Open(new Uri(
             "avares://" +
             Constants.CurrentAssemblyName +
             "/Assets/Images/" +
-            GetFlagFile(lang))));
+            GetFlagFile(lang)));
+        return new Bitmap(stream);
     });
 
     private static string GetFlagFile(AppLanguages lang)
