@@ -3,7 +3,7 @@ using System.Diagnostics;
 namespace GarnoTec.ClientCore.Services;
 
 /// <summary>
-/// Starts the game. The in-game part (005) takes its settings from here.
+/// Starts the game. The in-game part (GarnoTec.HookContent) takes its settings from here.
 /// </summary>
 public class HookService
 {
