@@ -12,8 +12,8 @@ namespace Communication
         /// One serializer per thread, because CerasSerializer instances are not shared across
         /// threads here. Each thread builds its own on first use.
         /// </summary>
-        [ThreadStatic] private static CerasSerializer? s_seralizer;
-        public static CerasSerializer Instance => s_seralizer ?? (s_seralizer = CreateSerializer());
+        [ThreadStatic] private static CerasSerializer? s_serializer;
+        public static CerasSerializer Instance => s_serializer ?? (s_serializer = CreateSerializer());
 
         public static CerasSerializer CreateSerializer()
         {
