@@ -17,15 +17,15 @@ public static class VirtualIpConverter
         return (uint)(7 + (w << 8) + (z << 16) + (y << 24));
     }
 
-    public static int ToAccountId(uint accountId)
+    public static int ToAccountId(uint virtualIp)
     {
         const uint yFix = 1u;
 
         // Subtracting 1 reverses the +1 applied in FromAccountId.
-        uint w = ((accountId >> 24) & 0xFF) - yFix;
-        var z = (int)(accountId >>> 16) & 0xFF;
-        var x = (int)(accountId >>> 8) & 0xFF;
+        uint y = ((virtualIp >> 24) & 0xFF) - yFix;
+        var z = (int)(virtualIp >>> 16) & 0xFF;
+        var w = (int)(virtualIp >>> 8) & 0xFF;
 
-        return (int)w + z * (int)253 + x * (int)253 * (int)254;
+        return (int)y + z * (int)253 + w * (int)253 * (int)254;
     }
 }
