@@ -26,6 +26,6 @@ public static class VirtualIpConverter
         var z = (int)(virtualIp >>> 16) & 0xFF;
         var w = (int)(virtualIp >>> 8) & 0xFF;
 
-        return (int)y + z * (int)253 + w * (int)253 * (int)254;
+        return (int)y + z * 253 + w * 253 * 254;
     }
 }
