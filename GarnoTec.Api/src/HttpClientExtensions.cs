@@ -4,7 +4,7 @@ namespace GarnoTec.Api.Server;
 
 static class HttpClientExtensions
 {
-    public static Task<HttpResponseMessage> PostJson(this HttpClient httpClient, string requestUri, object payload)
+    public static Task<HttpResponseMessage> PostMsgPack(this HttpClient httpClient, string requestUri, object payload)
     {
         return httpClient.PostAsync(requestUri, MsgPackContent.Create(payload));
     }

@@ -84,15 +84,15 @@ public class ServerHttpClient : IServerHttpClient
     /// </summary>
     public async Task<ServerChatMessage[]> GetChatMessages(long since)
     {
-        // The "since" value is sent as a MessagePack body, despite the method name PostJson.
+        // The "since" value is sent as a MessagePack body.
         return await _httpClient
-            .PostJson("api/chat/GetLatestMessages", since)
+            .PostMsgPack("api/chat/GetLatestMessages", since)
             .ReadMsgPack<ServerChatMessage[]>(HttpStatusCode.OK);
     }
 
     public async Task<ModDescription> DownloadModDescription(GetModDescriptionRequest modInfo)
     {
-        return await _httpClient.PostJson("api/Mods/GetModDescription", modInfo)
+        return await _httpClient.PostMsgPack("api/Mods/GetModDescription", modInfo)
                                 .ReadMsgPack<ModDescription>();
     }
 
@@ -125,7 +125,7 @@ public class ServerHttpClient : IServerHttpClient
     {
         // A 400 is also read as OnlineState, so the server's reply to a rejected update is
         // deserialized instead of thrown.
-        return await _httpClient.PostJson("api/OnlineState", playerInfo).ReadMsgPack<OnlineState>(s_onlineStateAllowedStatusCodes);
+        return await _httpClient.PostMsgPack("api/OnlineState", playerInfo).ReadMsgPack<OnlineState>(s_onlineStateAllowedStatusCodes);
     }
 
     public async Task<ModDescription[]> GetMods(ModListRequest request)
@@ -144,14 +144,14 @@ public class ServerHttpClient : IServerHttpClient
 
     public async Task<LoginByHwidResponse> LoginByHwid(HWID hwid)
     {
-        return await _httpClient.PostJson("api/Account/LoginByHwid", hwid)
+        return await _httpClient.PostMsgPack("api/Account/LoginByHwid", hwid)
                                 .ReadMsgPack<LoginByHwidResponse>(HttpStatusCode.OK);
     }
 
     public async Task<byte[]> EnsureLoginToken(byte[] loginToken, HWID hwid)
     {
         var req = new EnsureLoginTokenRequest {Hwid = hwid, Token = loginToken};
-        return await _httpClient.PostJson("api/Account/EnsureLoginToken", req)
+        return await _httpClient.PostMsgPack("api/Account/EnsureLoginToken", req)
                                 .ReadMsgPack<byte[]>(HttpStatusCode.OK);
     }
 
