@@ -36,7 +36,7 @@ public class RandomRaceDisplayerService
 
     public void TestStatsLuaFileClosed(TestStatsLuaData testStatsLuaData)
     {
-        var xd = EntryPoint.Timer.Elapsed;
+        var start = EntryPoint.Timer.Elapsed;
         // Acts only within 10 seconds of the loading screen appearing, so a stats file closing at
         // another time changes no label.
         if (EntryPoint.Timer.Elapsed - _lastLoadingTextDisplay > s_loadingRacesDelay)
@@ -64,7 +64,7 @@ public class RandomRaceDisplayerService
         }
 
         CorrelatePlayersAndOverrideRandomRaces(testStatsLuaData, playerWidgets);
-        Log.Information($"TestStatsLuaFileClosed handling took {(EntryPoint.Timer.Elapsed - xd).TotalMilliseconds}ms");
+        Log.Information($"TestStatsLuaFileClosed handling took {(EntryPoint.Timer.Elapsed - start).TotalMilliseconds}ms");
     }
 
     private string BeautifyRace(string race)
