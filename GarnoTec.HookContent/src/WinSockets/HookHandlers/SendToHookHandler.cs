@@ -46,7 +46,7 @@ public class SendToHookHandler : ISendToHookHandler
         // When the service is not connected the packet is dropped quietly. The full length is
         // still returned so the game treats the send as done.
         if(_hookClientConnectionHostedService.IsConnected)
-            fakeSocket.SendTo(ipAddress, ByteHelper.ReverseBytesOrder((*args.To).Port), new IntPtr((sbyte*)args.Buf), args.Len);
+            fakeSocket.SendTo(ipAddress, ByteHelper.ReverseBytesOrder((*args.To).Port), args.Buf, args.Len);
 
         return args.Len;
     }
