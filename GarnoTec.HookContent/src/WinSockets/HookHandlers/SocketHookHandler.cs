@@ -1,3 +1,4 @@
+using System.Net.Sockets;
 using GarnoTec.HookContent.WinSockets.HookHandlerInterfaces;
 using GarnoTec.HookContent.WinSockets.Models;
 using GarnoTec.HookContent.WinSockets.Services;
@@ -26,7 +27,7 @@ internal class SocketHookHandler : ISocketHookHandler
         Log.Information($"Intercepted socket creation: af:{args.Af}  type:{args.Type}  protocol:{args.Protocol}");
         // Af 2, type 2 and protocol 17 are AF_INET, SOCK_DGRAM and IPPROTO_UDP. A call with
         // protocol 0 is therefore not intercepted, even though it also creates UDP.
-        if (args.Af != 2 || args.Type != 2 || args.Protocol != 17)
+        if (args.Af != (int)AddressFamily.InterNetwork || args.Type != (int)SocketType.Dgram || args.Protocol != (int)ProtocolType.Udp)
         {
             return Optional<nint>.Empty;
         }
