@@ -105,7 +105,7 @@ public class SocketHook
             ("Ws2_32.dll", "recvfrom"),
             ("WSOCK32.dll", "recvfrom"));
         
-        // The library order is reversed compared with the other hooks. Nothing in the shown code
+        // The library order is reversed compared with the other hooks. Nothing in the code
         // depends on that order.
         _sendtoHandlerEngine = FuncHookHandlerEngine<SendToArgs, int>.Create<sendto_Delegate>(_sendToHookHandlers.ToArray(), x => new sendto_Delegate(x.Handle), x => x.Invoke,
             ("WSOCK32.dll", "sendto"),
