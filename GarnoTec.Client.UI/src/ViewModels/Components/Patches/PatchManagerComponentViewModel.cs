@@ -79,7 +79,7 @@ public partial class PatchManagerComponentViewModel : PageComponentViewModelBase
         }
         CurrentDirIsNotNull = true;
         CancellationToken token = _pageChangedTokenManager.Reset();
-        List<string> nonVerifedPatchNames = new List<string>();
+        List<string> nonVerifiedPatchNames = new List<string>();
 
         foreach (var patch in Patches)
         {
@@ -90,23 +90,23 @@ public partial class PatchManagerComponentViewModel : PageComponentViewModelBase
             }
             if (!await patch.TryVerify())
             {
-                nonVerifedPatchNames.Add(patch.Name.Value);
+                nonVerifiedPatchNames.Add(patch.Name.Value);
             }
         }
 
         // No dialog when every patch verifies, or when the token was cancelled during the loop.
-        if (nonVerifedPatchNames.Count == 0 || token.IsCancellationRequested)
+        if (nonVerifiedPatchNames.Count == 0 || token.IsCancellationRequested)
         {
             return;
         }
 
         StringBuilder stringBuilder = new StringBuilder();
         // A single failing name follows the text directly. Two names, A and B, give "\n* A\n* B".
-        if (nonVerifedPatchNames.Count > 1)
+        if (nonVerifiedPatchNames.Count > 1)
         {
             stringBuilder.Append("\n* ");
         }
-        stringBuilder.AppendJoin("\n* ", nonVerifedPatchNames);
+        stringBuilder.AppendJoin("\n* ", nonVerifiedPatchNames);
 
         string title = _localeManager.GetResourceString("Error.PatchVerifyTitle");
         string text = _localeManager.GetResourceString("Error.PatchVerifyText");

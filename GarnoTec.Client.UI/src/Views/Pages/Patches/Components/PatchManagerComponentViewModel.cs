@@ -72,7 +72,7 @@ public partial class PatchManagerComponentViewModel : PageComponentViewModelBase
         // The token is checked between patches and again before reporting. A pass whose token was
         // cancelled stops early and shows no dialog.
         CancellationToken cancellationToken = _pageChangedTokenManager.Reset();
-        List<string> nonVerifedPatchNames = new();
+        List<string> nonVerifiedPatchNames = new();
         foreach (var patch in Patches)
         {
             if (cancellationToken.IsCancellationRequested)
@@ -81,25 +81,25 @@ public partial class PatchManagerComponentViewModel : PageComponentViewModelBase
             }
             if (!await patch.TryVerify())
             {
-                nonVerifedPatchNames.Add(patch.Name.Value);
+                nonVerifiedPatchNames.Add(patch.Name.Value);
             }
         }
         // No dialog appears when every patch verified.
-        if (nonVerifedPatchNames.Count == 0 || cancellationToken.IsCancellationRequested)
+        if (nonVerifiedPatchNames.Count == 0 || cancellationToken.IsCancellationRequested)
         {
             return;
         }
 
-        System.Text.StringBuilder nonVerifedPatchNamesString = new();
+        System.Text.StringBuilder nonVerifiedPatchNamesString = new();
         // With one failure "A" the text is just "A". With "A" and "B" it becomes "\n* A\n* B",
         // which puts each name on its own bulleted line.
-        if (nonVerifedPatchNames.Count > 1)
+        if (nonVerifiedPatchNames.Count > 1)
         {
-            nonVerifedPatchNamesString.Append("\n* ");
+            nonVerifiedPatchNamesString.Append("\n* ");
         }
-        nonVerifedPatchNamesString.AppendJoin("\n* ", nonVerifedPatchNames);
+        nonVerifiedPatchNamesString.AppendJoin("\n* ", nonVerifiedPatchNames);
 
 
-        await _userCommunicationService.ShowText(_localeManager.GetResourceString("Error.PatchVerifyTitle"), _localeManager.GetResourceString("Error.PatchVerifyText") + nonVerifedPatchNamesString);
+        await _userCommunicationService.ShowText(_localeManager.GetResourceString("Error.PatchVerifyTitle"), _localeManager.GetResourceString("Error.PatchVerifyText") + nonVerifiedPatchNamesString);
     }
 }
