@@ -30,16 +30,16 @@ public sealed partial class ProfilesComponentViewModel : ComponentViewModelBase
 
 		WeakReferenceMessenger.Default.Register<PageChangedMessage>(this, (_, _) =>
 		{
-			ReloadReplays();
+			ReloadProfiles();
 		});
 
 		WeakReferenceMessenger.Default.Register<PathChangedMessage>(this, (_, _) =>
 		{
-			ReloadReplays();
+			ReloadProfiles();
 		});
 	}
 
-	private void ReloadReplays()
+	private void ReloadProfiles()
 	{
 		// Without a folder, the previous list and visibility are left untouched.
 		if (Options.CurrentDir is null)
