@@ -110,7 +110,7 @@ public partial class ChatComponentViewModel : PageComponentViewModelBase<MainPag
 
         // All is true for an empty batch, so an empty poll never alerts either, and neither does a
         // batch made up only of the player's own messages.
-        var allMessagesArePlayers = incomingMessages.All(_ => _.Author == _soulstormNicknameProvider.LatestPlayerName);
+        var allMessagesArePlayers = incomingMessages.All(message => message.Author == _soulstormNicknameProvider.LatestPlayerName);
         if (allMessagesArePlayers)
         {
             return;
