@@ -93,7 +93,7 @@ public partial class ChatComponentViewModel : PageComponentViewModelBase<MainPag
          * it basically never happens but who knows what is going to happen in the future, so this is a relatively
          * performance efficient way to cut off the old messages and to prevent any type of "freeze" in the code
          */
-        if (ChatMessages.Count > 175)
+        if (ChatMessages.Count > MaxMessageCount + MessageOverflowCount)
         {
             // Trimming waits until the list passes 175 and then cuts back to MaxMessageCount, so
             // removal runs in batches rather than on every receive; 180 entries drop the 30
