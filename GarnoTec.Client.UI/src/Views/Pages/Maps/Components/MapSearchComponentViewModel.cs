@@ -72,7 +72,7 @@ public sealed partial class MapSearchComponentViewModel : ComponentViewModelBase
       QueryWords = SearchQuery.Trim().Split(),
       PlayersCount = PlayersCountIndex == -1 ? null : $"{PlayersCountIndex + 2}",
       MapSize = MapSizeIndex == -1 ? null : $"{Math.Pow(2, MapSizeIndex) * 128}",
-      SortBy = (s_sortParams[SortParamIndex] as Expression<Func<MapItemViewModel, IComparable?>>)!,
+      SortBy = s_sortParams[SortParamIndex],
       IsDesc = SortIsDescending,
     });
   }
