@@ -6,7 +6,7 @@ namespace GarnoTec.Client.UI.Views.Flyouts
     {
         public RunOptionsFlyout()
         {
-            // Loads the markup, whose compiled bindings expect a RunOptionsViewModel DataContext.
+            // Loads the markup, whose compiled bindings expect a RunOptionsFlyoutViewModel DataContext.
             InitializeComponent();
         }
     }

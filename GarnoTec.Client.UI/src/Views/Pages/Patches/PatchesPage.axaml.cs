@@ -6,7 +6,7 @@ public partial class PatchesPage : UserControl
 {
     public PatchesPage()
     {
-        // Loads the markup, which shows the view model's PatchManager as page content.
+        // Loads the markup, which shows the view model's PatchManagerComponent as page content.
         this.InitializeComponent();
     }
 }

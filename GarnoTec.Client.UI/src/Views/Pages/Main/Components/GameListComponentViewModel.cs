@@ -238,7 +238,7 @@ namespace GarnoTec.Client.UI.Views.Pages.Main.Components
             var result = new List<GameModel>();
             foreach (var openedGame in openedGames)
             {
-                // Entries whose type is not Opened pass through every filter unchanged.
+                // Entries whose type is not Room pass through every filter unchanged.
                 if (openedGame.Type != GameModelType.Room)
                 {
                     result.Add(openedGame);

@@ -6,7 +6,7 @@ public partial class PatchItemTemplate : UserControl
 {
     public PatchItemTemplate()
     {
-        // Loads the markup; its switch needs both CanChangePatches and IsAvailable true.
+        // Loads the markup; its switch needs both CurrentDirIsNotNull and IsEnabled true.
         this.InitializeComponent();
     }
 }

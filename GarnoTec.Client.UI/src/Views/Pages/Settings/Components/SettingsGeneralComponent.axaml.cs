@@ -15,7 +15,7 @@ using GarnoTec.ClientCore.Enums;
 namespace GarnoTec.Client.UI.Views.Pages.Settings.Components;
 
 /// <summary>
-/// Its compiled markup bindings expect a SettingsViewModel as data context.
+/// Its compiled markup bindings expect a SettingsGeneralComponentViewModel as data context.
 /// </summary>
 public partial class SettingsGeneralComponent : UserControl
 {

@@ -22,7 +22,7 @@ public static class ImageConverter
 
     private static string GetFlagFile(AppLanguages lang)
     {
-        // Any language other than Rus or Esp falls back to the US flag.
+        // Any language other than Russian or Spanish falls back to the US flag.
         return lang switch
         {
             AppLanguages.Russian => "FlagRU.png",

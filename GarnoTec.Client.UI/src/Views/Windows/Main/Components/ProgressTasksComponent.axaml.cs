@@ -10,7 +10,7 @@ namespace GarnoTec.Client.UI.Views.Windows.Main.Components;
 public partial class ProgressTasksComponent : UserControl
 {
     /// <summary>
-    /// Compiled bindings expect a ProgressTasksViewModel DataContext; other types leave them
+    /// Compiled bindings expect a ProgressTasksComponentViewModel DataContext; other types leave them
     /// unresolved.
     /// </summary>
     public ProgressTasksComponent()
