@@ -8,9 +8,9 @@ public static class SoulstormFogRemover
 {
     private static readonly byte[] s_nop6 = new byte[] { 0x90 /* NOP */, 0x90, 0x90, 0x90, 0x90, 0x90 };
     private static readonly byte[] s_float512 = new byte[] { 0x00, 0x00, 0x00, 0x44 };
-    private static readonly byte[] s_codeF512 = new byte[] { 0x00, 0x00, 0xC0, 0x42 };
-    private static readonly byte[] s_jmpFog = new byte[] { 0xD9, 0x81, 0x60, 0x0C, 0x00, 0x00 };
-    private static readonly byte[] s_jmpMapSkyDistance = new byte[] { 0xD9, 0x9B, 0x70, 0x0C, 0x00, 0x00 };
+    private static readonly byte[] s_float96 = new byte[] { 0x00, 0x00, 0xC0, 0x42 };
+    private static readonly byte[] s_fldFog = new byte[] { 0xD9, 0x81, 0x60, 0x0C, 0x00, 0x00 };
+    private static readonly byte[] s_fstpMapSkyDistance = new byte[] { 0xD9, 0x9B, 0x70, 0x0C, 0x00, 0x00 };
     private static readonly SoulstormProcessCacheStorageService s_soulstormProcessCacheStorageService = SoulstormProcessCacheStorageService.Instance;
     private const int FogAddress12 = 0x745570;
     private const int Float512Address12 = 0x863B18;
@@ -61,9 +61,9 @@ public static class SoulstormFogRemover
     private static bool DisableFog(IntPtr pHandle, int fogAddress, int float512Address, int mapSkyDistanceAddress)
     {
         // `&` rather than `&&`, so all three locations are attempted even if one fails.
-        return CheckToggleMemory(fogAddress, s_jmpFog, s_nop6, pHandle)
-               & CheckToggleMemory(float512Address, s_codeF512, s_float512, pHandle)
-               & CheckToggleMemory(mapSkyDistanceAddress, s_jmpMapSkyDistance, s_nop6, pHandle);
+        return CheckToggleMemory(fogAddress, s_fldFog, s_nop6, pHandle)
+               & CheckToggleMemory(float512Address, s_float96, s_float512, pHandle)
+               & CheckToggleMemory(mapSkyDistanceAddress, s_fstpMapSkyDistance, s_nop6, pHandle);
 
     }
 
@@ -71,9 +71,9 @@ public static class SoulstormFogRemover
     {
         // The mirror of DisableFog: check and set bytes are swapped, which restores the original
         // code.
-        return CheckToggleMemory(fogAddress, s_nop6, s_jmpFog, pHandle)
-               & CheckToggleMemory(float512Address, s_float512, s_codeF512, pHandle)
-               & CheckToggleMemory(mapSkyDistanceAddress, s_nop6, s_jmpMapSkyDistance, pHandle);
+        return CheckToggleMemory(fogAddress, s_nop6, s_fldFog, pHandle)
+               & CheckToggleMemory(float512Address, s_float512, s_float96, pHandle)
+               & CheckToggleMemory(mapSkyDistanceAddress, s_nop6, s_fstpMapSkyDistance, pHandle);
     }
 
     /// <summary>
