@@ -59,11 +59,11 @@ public class StatisticsService
     /// Sends the result of a finished match with its replay. Any failure is logged and swallowed,
     /// so the caller never sees an exception from statistics.
     /// </summary>
-    public async Task TryHandleTestStatsLua(TestStatsLuaData testStatsLuaData, string workingDiretory)
+    public async Task TryHandleTestStatsLua(TestStatsLuaData testStatsLuaData, string workingDirectory)
     {
         try
         {
-            string replayPath = Path.Combine(workingDiretory, "Playback", "temp.rec");
+            string replayPath = Path.Combine(workingDirectory, "Playback", "temp.rec");
 
             if (testStatsLuaData.WinnerTeam == -1) // ignore unfinished games
             {
