@@ -72,7 +72,7 @@ public class StatisticsService
 
             // A player counts as a winner when their team equals WinnerTeam, so several players
             // can be marked as won.
-            PostStatsRequest respData = new()
+            PostStatsRequest statsRequest = new()
             {
                 Players = testStatsLuaData.Players.Select(p => new PostStatsRequestPlayer
                 {
@@ -83,8 +83,8 @@ public class StatisticsService
                 Token = _authorizationService.Token
             };
 
-            await _serverHttpClient.SubmitStats(respData);
-            Log.Information("Send replay to server:" + JsonSerializer.Serialize(respData.Players));
+            await _serverHttpClient.SubmitStats(statsRequest);
+            Log.Information("Send replay to server:" + JsonSerializer.Serialize(statsRequest.Players));
         }
         catch (Exception e) // don't crash just for statistics reasons
         {
