@@ -16,8 +16,8 @@ public class VirtualIpEnricher : ILogEventEnricher
         // Events logged before an account id is known get no Virtualp property.
         if (authorizationService.AccountId.HasValue)
         {
-            var virtualp = VirtualIpConverter.FromAccountId(authorizationService.AccountId.Value);
-            var property = propertyFactory.CreateProperty("Virtualp", virtualp);
+            var virtualIp = VirtualIpConverter.FromAccountId(authorizationService.AccountId.Value);
+            var property = propertyFactory.CreateProperty("Virtualp", virtualIp);
             logEvent.AddOrUpdateProperty(property);
         }
     }
