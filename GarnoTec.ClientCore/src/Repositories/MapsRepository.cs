@@ -13,14 +13,14 @@ public class MapsRepository : IMapsRepository
         MapDescription[] maps = await Server.GetMaps(new MapListRequest { TagsAll = tags });
         // Names ending in "(n)" with a single digit are sorted by that digit, then by full name.
         // All other maps follow in server order.
-        MapDescription[] p = maps.Where(map => IsConventionalMapName(map.Mod.ModName)).OrderBy(x =>
+        MapDescription[] conventionalMaps = maps.Where(map => IsConventionalMapName(map.Mod.ModName)).OrderBy(x =>
         {
             string s = x.Mod.ModName;
             // The filter guarantees s[^2] is the digit. For example, "Arena (4)" sorts under '4'.
             return s[s.Length - 2];
         }).ThenBy(y => y.Mod.ModName).ToArray();
-        MapDescription[] np = maps.Where(x => !IsConventionalMapName(x.Mod.ModName)).ToArray();
-        return p.Concat(np).ToList();
+        MapDescription[] otherMaps = maps.Where(x => !IsConventionalMapName(x.Mod.ModName)).ToArray();
+        return conventionalMaps.Concat(otherMaps).ToList();
     }
 
     private static bool IsConventionalMapName(string mapName)
