@@ -33,8 +33,8 @@ public static class SoulstormInfoParser
 			Span<byte> buffer = stackalloc byte[900];
 			
 			// Reading Process Data
-			int rt = s_soulstormProcessCacheStorageService.SoulstormExeBaseAddr.ToInt32() + 7327432;
-			Externs.ReadProcessMemory(pHandle, rt, buffer, 4, out var _);
+			int address = s_soulstormProcessCacheStorageService.SoulstormExeBaseAddr.ToInt32() + 7327432;
+			Externs.ReadProcessMemory(pHandle, address, buffer, 4, out var _);
 			int dwAddress = BitConverter.ToInt32(buffer);
 			Externs.ReadProcessMemory(pHandle, dwAddress, buffer, 900, out _);
 			// The map name is read as a null-terminated UTF-16 string starting at byte 348 of the
@@ -59,31 +59,31 @@ public static class SoulstormInfoParser
 			// Offset 224 still holds data from the 900-byte read above, because the lobby reads
 			// replaced only byte 0. Any new read placed before this line must not overwrite that
 			// range.
-			rt = BitConverter.ToInt32(buffer.Slice(224))
+			address = BitConverter.ToInt32(buffer.Slice(224))
 			     + 60;
-			Externs.ReadProcessMemory(pHandle, rt, buffer, 4, out _);
+			Externs.ReadProcessMemory(pHandle, address, buffer, 4, out _);
 			int intervalTime = BitConverter.ToInt32(buffer);
 			// Reading the players array
-			rt = s_soulstormProcessCacheStorageService.WxpmodDllBaseAddr.ToInt32() + 4399628;
+			address = s_soulstormProcessCacheStorageService.WxpmodDllBaseAddr.ToInt32() + 4399628;
 			// A pointer chain: dereference, dereference, add 44, dereference. This yields the
 			// address of the first player record.
-			Externs.ReadProcessMemory(pHandle, rt, buffer, 4, out _);
-			rt = BitConverter.ToInt32(buffer);
-			Externs.ReadProcessMemory(pHandle, rt, buffer, 4, out _);
-			rt = BitConverter.ToInt32(buffer) + 44;
-			Externs.ReadProcessMemory(pHandle, rt, buffer, 4, out _);
-			rt = BitConverter.ToInt32(buffer);
+			Externs.ReadProcessMemory(pHandle, address, buffer, 4, out _);
+			address = BitConverter.ToInt32(buffer);
+			Externs.ReadProcessMemory(pHandle, address, buffer, 4, out _);
+			address = BitConverter.ToInt32(buffer) + 44;
+			Externs.ReadProcessMemory(pHandle, address, buffer, 4, out _);
+			address = BitConverter.ToInt32(buffer);
 			// At most 8 contiguous 156-byte records are read. Parsing stops at the first record
 			// that fails validation.
 			for (int i = 0; i < 8; i++)
 			{
 				byte[] data = new byte[156];
-				Externs.ReadProcessMemory(pHandle, rt, data, 156, out _);
+				Externs.ReadProcessMemory(pHandle, address, data, 156, out _);
 				var player = TryParsePlayerInfo(data, pHandle);
 				if (player == null)
 					break;
 				playersInfoList.Add(player);
-				rt += 156;
+				address += 156;
 			}
 
 			if (playersInfoList.Count > 0)
