@@ -111,7 +111,7 @@ public static class SoulstormInfoParser
 		const int NamePointerOffset = 4;
 		const int NamePointerMaxLength = 42;
 		
-		var playerInfo = new InGamePlayerInfo
+		return new InGamePlayerInfo
 		{
 			playerName = ReadString(data, NamePointerOffset, proc, NamePointerMaxLength),
 			unitsKilled = BitConverter.ToInt32(data, 40),
@@ -132,8 +132,6 @@ public static class SoulstormInfoParser
 			bot = data[16] == 1,
 			dead = BitConverter.ToUInt32(data, 64) == uint.MaxValue
 		};
-
-		return playerInfo;
 	}
 
 	private static string? ReadString(byte[] data, int start, IntPtr pHandle, int maxLenBytes)
