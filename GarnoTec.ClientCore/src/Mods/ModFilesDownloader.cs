@@ -87,7 +87,7 @@ internal class ModFilesDownloader : PipelineProcessor<KeyValuePair<string, ModCo
         Exception lastEx = null;
         // The request lists full-file hashes. The response must return the files in this same
         // order, each preceded by an Int64 length.
-        byte[] requestBody = Serializer.Serialize(files.Select(x => (byte[])x.Value.FullFileHash).ToArray());
+        byte[] requestBody = Serializer.Serialize(files.Select(x => x.Value.FullFileHash).ToArray());
         // Up to 20 attempts, with a linear back-off of 200 ms × attempt before each retry.
         for (int i = 0; i < connRetryCount; i++)
         {

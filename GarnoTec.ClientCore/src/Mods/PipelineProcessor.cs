@@ -26,7 +26,7 @@ internal abstract class PipelineProcessor<In, Out> : IProgressTask, IOutput<In>
   /// <summary>
   /// Yields NaN or infinity while totalCount is still zero.
   /// </summary>
-  public float Progress => (float)curCount / (float)totalCount;
+  public float Progress => (float)curCount / totalCount;
   public bool Done { get; protected set; } = false;
 
   public Task Run(int threadsCount)

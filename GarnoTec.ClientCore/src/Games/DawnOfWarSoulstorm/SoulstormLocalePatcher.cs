@@ -42,7 +42,7 @@ public static class SoulstormLocalePatcher {
             throw new ArgumentNullException("lines");
         using (FileStream stream = File.OpenWrite(path)) {
             stream.SetLength(0);
-            using (StreamWriter streamWriter = new StreamWriter((Stream)stream, encoding)) {
+            using (StreamWriter streamWriter = new StreamWriter(stream, encoding)) {
                 if (lines.Count > 0) {
                     for (int index = 0; index < lines.Count - 1; ++index)
                         streamWriter.WriteLine(lines[index]);
