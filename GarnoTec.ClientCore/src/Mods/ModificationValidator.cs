@@ -67,7 +67,7 @@ public class ModificationValidator : IProgressReporter
         else if (checkHash && file.Value is not null)
         {
             FileStream? stream = null;
-            object? exception = null;
+            Exception? exception = null;
             var valid = 0;
 
             try
@@ -95,7 +95,7 @@ public class ModificationValidator : IProgressReporter
 
             // Rethrowing this way keeps the original stack trace.
             if (exception is not null)
-                ExceptionDispatchInfo.Capture((Exception)exception).Throw();
+                ExceptionDispatchInfo.Capture(exception).Throw();
             // A matching hash returns here and never reaches the delete below.
             if (valid == 1)
                 return;
