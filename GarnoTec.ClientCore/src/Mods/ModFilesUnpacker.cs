@@ -73,7 +73,7 @@ internal class ModFilesUnpacker : PipelineProcessor<KeyValuePair<string, ModCont
 
                 zippedFile.Position = 0;
 
-                using var file2 = new FileStream(
+                using var unpackedFile = new FileStream(
                     path + "\\" + file.Key, 
                     FileMode.Create,
                     FileAccess.ReadWrite,
@@ -91,13 +91,13 @@ internal class ModFilesUnpacker : PipelineProcessor<KeyValuePair<string, ModCont
                         continue;
                     }
 
-                    gZipStream.CopyTo(file2);
+                    gZipStream.CopyTo(unpackedFile);
                 }
 
                 // Rewinds so the hash covers the whole written file.
-                file2.Position = 0;
+                unpackedFile.Position = 0;
 
-                var newHash = new Id32(sha.ComputeHash(file2));
+                var newHash = new Id32(sha.ComputeHash(unpackedFile));
                 if (hashStr != newHash.ToHEXString())
                 {
                     throw new InvalidDataException();
