@@ -12,9 +12,9 @@ public class ModContentInstallerDependOnVerify
     private readonly IUserCommunicationService _userCommunicationService;
 
     public ModContentInstallerDependOnVerify(
-        IModInstaller sendedModInstaller)
+        IModInstaller modInstaller)
     {
-        _modInstaller = sendedModInstaller;
+        _modInstaller = modInstaller;
         _resourceService = DependencyInjector.Services.GetRequiredService<IResourceService>();
         _userCommunicationService = DependencyInjector.Services.GetRequiredService<IUserCommunicationService>();
        
