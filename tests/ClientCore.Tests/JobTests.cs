@@ -109,14 +109,13 @@ public class JobTests(CoreFixture core)
             Stop(Started(plain.Location));
             Assert.Equal("-window -nomovies -extra -modname mymod", File.ReadAllText(Path.Combine(plain.Location, "launch-arguments.txt")).Trim());
 
-            // The Steam build (1.3) is started as the 1.2 executable of patch 1.2, installed from the server.
+            // The Steam build (1.3) is started as the 1.2 executable of patch 1.2, which the first Play installs
+            // from the server and starts (the server's sample file can't run here).
             var steam = CopyOfGame("launch-steam");
             WriteSteamBuildExe(Path.Combine(steam, "Soulstorm.exe"));
             var steamDir = MadeCurrent(steam);
             Assert.True(steamDir.IsSteam);
-            var patch12 = Di.Get<GarnoTec.ClientCore.Patches.Patch12>();
-            patch12.ProgressListener = new ProgressListenerModel();
-            await patch12.Apply();
+            await Assert.ThrowsAsync<System.ComponentModel.Win32Exception>(() => launcher.LaunchSoulstorm("dxp2", false, steamDir));
             File.Copy(Path.Combine(core.GameDir, "Soulstorm.exe"), Config.Patch12Exe, true);
             await launcher.LaunchSoulstorm("dxp2", false, steamDir);
             Stop(Started(steam));

@@ -37,6 +37,8 @@ public class SoulstormLauncherService
                 {
                     progressListener?.Setup("Installing 1.2...", 0);
                     await _patch12.Apply();
+                    // The cached patch state was read before the 1.2 executable existed.
+                    soulstormDir.RefreshPatchesState();
                 }
             });
             _userCommunicationService.AttachProgressTask(progressTask);
