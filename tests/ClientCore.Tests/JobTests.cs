@@ -113,6 +113,8 @@ public class JobTests(CoreFixture core)
             // from the server and starts (the server's sample file can't run here).
             var steam = CopyOfGame("launch-steam");
             WriteSteamBuildExe(Path.Combine(steam, "Soulstorm.exe"));
+            if (Directory.Exists(Config.Patch12Folder)) // a rule test's 1.2 executable
+                Directory.Delete(Config.Patch12Folder, true);
             var steamDir = MadeCurrent(steam);
             Assert.True(steamDir.IsSteam);
             await Assert.ThrowsAsync<System.ComponentModel.Win32Exception>(() => launcher.LaunchSoulstorm("dxp2", false, steamDir));
